@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Daltetec.Framework.Client.Core.Interactivity {
+
+    public interface IBehaviorHost {
+        event RoutedEventHandler Detaching;
+    }
+}

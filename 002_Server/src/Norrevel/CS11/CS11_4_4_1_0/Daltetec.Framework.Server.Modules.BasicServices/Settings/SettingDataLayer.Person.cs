@@ -1,0 +1,3 @@
+namespace Daltetec.Framework.Server.Modules.BasicServices
+{
+}

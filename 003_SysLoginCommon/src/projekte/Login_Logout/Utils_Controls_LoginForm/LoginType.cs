@@ -1,0 +1,9 @@
+namespace Daltetec.Pelriro.Sys.Login.Common
+{
+	public enum LoginType
+	{
+		Banking,
+		Akte,
+		MMC
+	}
+}
