@@ -1,0 +1,27 @@
+using System.Collections.ObjectModel;
+using System.Windows;
+
+namespace Daltetec.Framework.Client.Core.Interactivity {
+
+    /// <summary>
+    /// The behaviours of one element: adding a behaviour attaches it to the element, removing it detaches it.
+    /// </summary>
+    public sealed class BehaviorCollection : Collection<Behavior> {
+
+        readonly DependencyObject _AssociatedObject;
+
+        internal BehaviorCollection(DependencyObject associatedObject) {
+            _AssociatedObject = associatedObject;
+        }
+
+        protected override void InsertItem(int index, Behavior item) {
+            base.InsertItem(index, item);
+            item.Attach(_AssociatedObject);
+        }
+
+        protected override void RemoveItem(int index) {
+            this[index].Detach();
+            base.RemoveItem(index);
+        }
+    }
+}
