@@ -21,24 +21,6 @@ using System.Data.SqlClient;
 
 public abstract partial class SettingDataLayerBase
 {
-	protected const string tOptionTreeDefaulSqlColums = @" 
-                            [dbo].[tOptionTree].[idOptionTree]
-                            ,[dbo].[tOptionTree].[dcName]
-                            ,[dbo].[tOptionTree].[dlPosition]
-                            ,[dbo].[tOptionTree].[dlKey]
-                            ,[dbo].[tOptionTree].[dlColumnWidth]
-                            ,[dbo].[tOptionTree].[dlDescriptionHeight]
-                            ,[dbo].[tOptionTree].[dlShowRestriction]
-                            ,[dbo].[tOptionTree].[dlHelpContextID]
-                            ,[dbo].[tOptionTree].[ResxKeyTitle]
-                            ,[dbo].[tOptionTree].[ResxNameTitle]
-                            ,[dbo].[tOptionTree].[ResxKeyImage]
-                            ,[dbo].[tOptionTree].[ResxNameImage]
-                            ,[dbo].[tOptionTree].[timestamp]
-                      ";
-
-    protected const string tOptionTreeTableName = "[dbo].[tOptionTree]";
-    IDatabaseTableColumnInformation _tOptionTreeDatabaseTableColumnInformation;
 
     public LegacyOptionPoco InsertOrUpdateLegacyOption(LegacyOptionPoco poco)
     {

@@ -262,7 +262,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                     }
                     using (var dbDataReader = connection.ExecuteReader(preparedCommand))
                     {
-                        foreach (LegacyOptionCategoryPoco p in GetAll(dbDataReader, this.IstOptionCategories, this.CreateNewtOptionCategoriesPoco).ToList())
+                        foreach (LegacyOptionCategoryPoco p in GetAll(dbDataReader, IstOptionCategories, this.CreateNewtOptionCategoriesPoco).ToList())
                         {
                             yield return p;
                         }

@@ -28,7 +28,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 			{
 
 				string permissionSqlCondition = GeneratePermissionSqlSYSt_Setting();
-				string orderBy = GetSYSt_SettingOrderBy();
+				string orderBy = GetSYSt_SettingOrderBy("");
 				string sql = String.Format("SELECT {0} FROM {1}{2}{3}{4}{5}{6}{7}", 
                     SYSt_SettingDefaulSqlColums, 
                     SYSt_SettingTableName, 
@@ -50,7 +50,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 			{
 
 				string permissionSqlCondition = GeneratePermissionSqlSYSt_Setting();
-				string orderBy = GetSYSt_SettingOrderBy();
+				string orderBy = GetSYSt_SettingOrderBy("");
 				string sql = $"SELECT COUNT_BIG(*) FROM {SYSt_SettingTableName}{""}{permissionSqlCondition}; SELECT {SYSt_SettingDefaulSqlColums} FROM {SYSt_SettingTableName}{SYSt_SettingJoin}{""}{permissionSqlCondition}{(String.IsNullOrEmpty(orderBy) ? "" : " ORDER BY ")}{orderBy} OPTION (FAST 100)";
 
 				System.IO.Stream asyncStreamResult = ServiceLocator.GetInstance<AsyncSerializePocoStream>();
@@ -86,7 +86,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 			return ExceptionManager.Process<IEnumerable<SettingPoco>>(()=>
 			{
 				string permissionSqlCondition = GeneratePermissionSqlSYSt_Setting();
-				string orderBy = GetSYSt_SettingOrderBy();
+				string orderBy = GetSYSt_SettingOrderBy("");
 				string sql = String.Format("SELECT {0} FROM {1}{2}{3}{4}{5}{6}{7}", SYSt_SettingDefaulSqlColums, SYSt_SettingTableName, SYSt_SettingJoin, " WHERE ", "[dbo].[SYSt_Setting].[IsDefault] = @IsDefault", permissionSqlCondition, (String.IsNullOrEmpty(orderBy) ? "" : " ORDER BY "), orderBy);
 
 				using (var reader = connection.ExecuteReader(sql, CommandType.Text, CommandBehavior.Default,
@@ -102,7 +102,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 			{
 
 				string permissionSqlCondition = GeneratePermissionSqlSYSt_Setting();
-				string orderBy = GetSYSt_SettingOrderBy();
+				string orderBy = GetSYSt_SettingOrderBy("");
 				string sql = $"SELECT COUNT_BIG(*) FROM {SYSt_SettingTableName}{" WHERE "}{"[dbo].[SYSt_Setting].[IsDefault] = @IsDefault"}{permissionSqlCondition}; SELECT {SYSt_SettingDefaulSqlColums} FROM {SYSt_SettingTableName}{SYSt_SettingJoin}{" WHERE "}{"[dbo].[SYSt_Setting].[IsDefault] = @IsDefault"}{permissionSqlCondition}{(String.IsNullOrEmpty(orderBy) ? "" : " ORDER BY ")}{orderBy} OPTION (FAST 100)";
 
 				System.IO.Stream asyncStreamResult = ServiceLocator.GetInstance<AsyncSerializePocoStream>();
@@ -140,7 +140,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 			return ExceptionManager.Process<IEnumerable<SettingPoco>>(()=>
 			{
 				string permissionSqlCondition = GeneratePermissionSqlSYSt_Setting();
-				string orderBy = GetSYSt_SettingOrderBy();
+				string orderBy = GetSYSt_SettingOrderBy("");
 				string sql = String.Format("SELECT {0} FROM {1}{2}{3}{4}{5}{6}{7}", SYSt_SettingDefaulSqlColums, SYSt_SettingTableName, SYSt_SettingJoin, " WHERE ", 
                     "[dbo].[SYSt_Setting].[IsDefault] = @IsDefault AND " + 
                     "((@IsNull_SYSt_SettingDefinition_Id = 1 AND [dbo].[SYSt_Setting].[SYSt_SettingDefinition_Id] IS NULL) OR ([dbo].[SYSt_Setting].[SYSt_SettingDefinition_Id] = @SYSt_SettingDefinition_Id))", permissionSqlCondition, (String.IsNullOrEmpty(orderBy) ? "" : " ORDER BY "), orderBy);
@@ -160,7 +160,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 			{
 
 				string permissionSqlCondition = GeneratePermissionSqlSYSt_Setting();
-				string orderBy = GetSYSt_SettingOrderBy();
+				string orderBy = GetSYSt_SettingOrderBy("");
 				string sql = $"SELECT COUNT_BIG(*) FROM {SYSt_SettingTableName}{" WHERE "}{"[dbo].[SYSt_Setting].[IsDefault] = @IsDefault AND " + "((@IsNull_SYSt_SettingDefinition_Id = 1 AND [dbo].[SYSt_Setting].[SYSt_SettingDefinition_Id] IS NULL) OR ([dbo].[SYSt_Setting].[SYSt_SettingDefinition_Id] = @SYSt_SettingDefinition_Id))"}{permissionSqlCondition}; SELECT {SYSt_SettingDefaulSqlColums} FROM {SYSt_SettingTableName}{SYSt_SettingJoin}{" WHERE "}{"[dbo].[SYSt_Setting].[IsDefault] = @IsDefault AND " + "((@IsNull_SYSt_SettingDefinition_Id = 1 AND [dbo].[SYSt_Setting].[SYSt_SettingDefinition_Id] IS NULL) OR ([dbo].[SYSt_Setting].[SYSt_SettingDefinition_Id] = @SYSt_SettingDefinition_Id))"}{permissionSqlCondition}{(String.IsNullOrEmpty(orderBy) ? "" : " ORDER BY ")}{orderBy} OPTION (FAST 100)";
 
 				System.IO.Stream asyncStreamResult = ServiceLocator.GetInstance<AsyncSerializePocoStream>();
@@ -200,7 +200,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 			return ExceptionManager.Process<IEnumerable<SettingPoco>>(()=>
 			{
 				string permissionSqlCondition = GeneratePermissionSqlSYSt_Setting();
-				string orderBy = GetSYSt_SettingOrderBy();
+				string orderBy = GetSYSt_SettingOrderBy("");
 				string sql = String.Format("SELECT {0} FROM {1}{2}{3}{4}{5}{6}{7}", SYSt_SettingDefaulSqlColums, SYSt_SettingTableName, SYSt_SettingJoin, " WHERE ", 
                     "[dbo].[SYSt_Setting].[IsDefault] = @IsDefault AND " + 
                     "((@IsNull_SYSt_Principal_Id = 1 AND [dbo].[SYSt_Setting].[SYSt_Principal_Id] IS NULL) OR ([dbo].[SYSt_Setting].[SYSt_Principal_Id] = @SYSt_Principal_Id)) AND " + 
@@ -223,7 +223,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 			{
 
 				string permissionSqlCondition = GeneratePermissionSqlSYSt_Setting();
-				string orderBy = GetSYSt_SettingOrderBy();
+				string orderBy = GetSYSt_SettingOrderBy("");
 				string sql = $"SELECT COUNT_BIG(*) FROM {SYSt_SettingTableName}{" WHERE "}{"[dbo].[SYSt_Setting].[IsDefault] = @IsDefault AND " + "((@IsNull_SYSt_Principal_Id = 1 AND [dbo].[SYSt_Setting].[SYSt_Principal_Id] IS NULL) OR ([dbo].[SYSt_Setting].[SYSt_Principal_Id] = @SYSt_Principal_Id)) AND " + "((@IsNull_Company_Id = 1 AND [dbo].[SYSt_Setting].[Company_Id] IS NULL) OR ([dbo].[SYSt_Setting].[Company_Id] = @Company_Id))"}{permissionSqlCondition}; SELECT {SYSt_SettingDefaulSqlColums} FROM {SYSt_SettingTableName}{SYSt_SettingJoin}{" WHERE "}{"[dbo].[SYSt_Setting].[IsDefault] = @IsDefault AND " + "((@IsNull_SYSt_Principal_Id = 1 AND [dbo].[SYSt_Setting].[SYSt_Principal_Id] IS NULL) OR ([dbo].[SYSt_Setting].[SYSt_Principal_Id] = @SYSt_Principal_Id)) AND " + "((@IsNull_Company_Id = 1 AND [dbo].[SYSt_Setting].[Company_Id] IS NULL) OR ([dbo].[SYSt_Setting].[Company_Id] = @Company_Id))"}{permissionSqlCondition}{(String.IsNullOrEmpty(orderBy) ? "" : " ORDER BY ")}{orderBy} OPTION (FAST 100)";
 
 				System.IO.Stream asyncStreamResult = ServiceLocator.GetInstance<AsyncSerializePocoStream>();

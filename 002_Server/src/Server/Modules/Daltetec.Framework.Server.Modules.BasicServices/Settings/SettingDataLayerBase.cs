@@ -300,7 +300,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                     , "[dbo].[SYSt_SettingPage].[SYSt_SettingPage_Id] = @SYSt_SettingPage_Id"
                     , permissionCheckSql, string.IsNullOrEmpty(sorting) ? "" : " ORDER BY ", sorting);
 
-                using (var dataReader = connection.ExecuteReader(sqlQuery, CommandType.Text, CommandBehavior.Default, connection.CreateParameter("@SYSt_SettingPage_Id", () => sYSt_SettingPage_Id, DbType.Guid, 16)))
+                using (var dataReader = connection.ExecuteReader(sqlQuery, CommandType.Text, CommandBehavior.Default, connection.CreateParameter("@SYSt_SettingPage_Id", () => sYSt_SettingPage_Id, DbType.Guid, 16, 0, 0)))
                 {
                     return GetAll(dataReader, IsSYSt_SettingPage, CreateNewSYSt_SettingPagePoco).ToList();
                 }
@@ -335,7 +335,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                 var returnValue = ServiceLocator.GetInstance<AsyncSerializePocoStream>();
 
                 returnValue.Initialize(sqlQuery, CommandType.Text, CommandBehavior.Default,
-                                 connection => new[] { connection.CreateParameter("@SYSt_SettingPage_Id", () => sYSt_SettingPage_Id, DbType.Guid, 16) }, CreateNewSYSt_SettingPagePoco, extendedDataAction: extendedDataAction, extendedDataContext: extendedDataContext);
+                                 connection => new[] { connection.CreateParameter("@SYSt_SettingPage_Id", () => sYSt_SettingPage_Id, DbType.Guid, 16, 0, 0) }, CreateNewSYSt_SettingPagePoco, extendedDataAction: extendedDataAction, extendedDataContext: extendedDataContext);
 
 
                 return returnValue;

@@ -445,7 +445,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 						extendedDataContext);
 
 					return stream;
-				});
+				}, null);
 		}
 
 		public IEnumerable<LegacyOptionPoco> GetAllLegacyOption()
@@ -527,7 +527,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 						extendedDataContext);
 
 					return stream;
-				});
+				}, null);
 		}
 
 		public IEnumerable<LegacyOptionPoco> GetAllLegacyOptionByKey(string dcKey)
@@ -630,7 +630,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 						extendedDataContext);
 
 					return stream;
-				});
+				}, null);
 		}
     }
 }

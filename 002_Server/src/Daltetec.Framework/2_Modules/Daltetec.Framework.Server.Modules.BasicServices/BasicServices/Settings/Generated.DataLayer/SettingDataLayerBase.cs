@@ -209,7 +209,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 																		connection.CreateParameter("@SYSt_SettingDefinition_Id", () => sYSt_SettingDefinition_Id, DbType.Guid, 16, 0, 0)
                                         ))
                 {
-                    return GetAll(reader, this.IsSYSt_SettingDefinition, CreateNewSYSt_SettingDefinitionPoco).ToList();
+                    return GetAll(reader, IsSYSt_SettingDefinition, CreateNewSYSt_SettingDefinitionPoco).ToList();
                 }
             }, Enumerable.Empty<SettingDefinitionPoco>());
         }
@@ -276,7 +276,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 
                             using (DbDataReader reader = connection.ExecuteReader(sql, CommandType.Text, CommandBehavior.Default))
                             {
-                                return GetAll(reader, this.IsSYSt_SettingDefinition, CreateNewSYSt_SettingDefinitionPoco).ToList();
+                                return GetAll(reader, IsSYSt_SettingDefinition, CreateNewSYSt_SettingDefinitionPoco).ToList();
                             }
                         }, Enumerable.Empty<SettingDefinitionPoco>());
         }

@@ -5,6 +5,8 @@ using System.Collections;
 using System.Linq;
 using System.Data.Common;
 using System.ServiceModel;
+using Daltetec.Framework.Server.Core.Infrastructure.DataAccess;
+using Daltetec.Framework.Shared.Core.BasicServices.Settings;
 using SharedF = Daltetec.Framework.Shared.Core;
 using DaltetecServerInfra = Daltetec.Framework.Server.Core.Infrastructure;
 using DaltetecServerInfraDataAccess = Daltetec.Framework.Server.Core.Infrastructure.DataAccess;

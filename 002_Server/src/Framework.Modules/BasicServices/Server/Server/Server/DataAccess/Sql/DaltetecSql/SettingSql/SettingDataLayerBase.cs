@@ -30,7 +30,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                     //create prepared command once
                     if (preparedCommand == null)
                     {
-                        preparedCommand = this.CreateInsertOrUpdateCommand(connection, poco);
+                        preparedCommand = CreateInsertOrUpdateCommand(connection, poco);
                         preparedCommand.Prepare();
                     }
                     //only set the values in the command that are valid properties of the supplied poco
