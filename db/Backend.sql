@@ -153,7 +153,8 @@ CREATE TABLE [dbo].[tLookup] (
 -- Persons and login (003_SysLoginCommon)
 CREATE TABLE [dbo].[Person_V4] (
     [ps_id] int NOT NULL PRIMARY KEY,
-    [Ps_Kurzname] nvarchar(50) NOT NULL
+    [Ps_Kurzname] nvarchar(50) NOT NULL,
+    [Ps_MitarbeiterId] int NULL
 );
 
 CREATE TABLE [dbo].[SYS_Passwort] (
@@ -228,4 +229,7 @@ INSERT INTO [dbo].[tLookup] ([ID], [dcTable], [dcIDField], [dcComment], [dcVersi
 VALUES (1, N'_dbVersion', N'', N'', 1, 0, 0, 0);
 
 INSERT INTO [dbo].[Person_V4] ([ps_id], [Ps_Kurzname]) VALUES (1, N'admin');
+-- Password "Pelriro#1" of admin, encrypted as LoginBase does (StringCrossFoot(5, "ADMIN" + password)); info marks the 8.7 format.
+INSERT INTO [dbo].[SYS_Passwort] ([Ps_Id], [Passwort], [Auslaufdatum], [Gesperrt], [IStLeerePwAnzeigeAktiv], [info])
+VALUES (1, N'2C8F61DFB237B13AAD0786EC2C7E', '9999-12-31', 0, 0, N'EB1958F13F7295C671A4');
 GO

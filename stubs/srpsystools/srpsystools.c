@@ -1,7 +1,10 @@
 /* Stand-in for the native srpsystools.dll (StringCrossFootRH / StringCrossFootRD), built by gcc into libsrpsystools.so
  * (Mono drops ".dll" and loads "lib<name>.so"). The original algorithm is unknown: this is a small reversible keyed
  * scrambling of Windows-1252 bytes to hex text and back. Mono hands CharSet.Ansi strings over as UTF-8, so the text
- * is converted from and to Windows-1252 here, as the original sees it on Windows. */
+ * is converted from and to Windows-1252 here, as the original sees it on Windows. Mono gives the RD output buffer only
+ * lengthD/2 + 1 bytes, so RD writes no more than that: a non-ASCII character that does not fit ends the text there. */
+
+#include <stddef.h>
 
 static const unsigned short cp1252[32] = {
     0x20AC, 0x0081, 0x201A, 0x0192, 0x201E, 0x2026, 0x2020, 0x2021, 0x02C6, 0x2030, 0x0160, 0x2039, 0x0152, 0x008D, 0x017D, 0x008F,
@@ -15,9 +18,10 @@ static unsigned char to1252(unsigned int u)
     return '?';
 }
 
-static char *put_utf8(char *out, unsigned char b)
+static char *put_utf8(char *out, const char *end, unsigned char b)
 {
     unsigned int u = (b >= 0x80 && b < 0xA0) ? cp1252[b - 0x80] : b;
+    if (out + (u < 0x80 ? 1 : u < 0x800 ? 2 : 3) > end) return NULL;
     if (u < 0x80) { *out++ = (char)u; }
     else if (u < 0x800) { *out++ = (char)(0xC0 | (u >> 6)); *out++ = (char)(0x80 | (u & 0x3F)); }
     else { *out++ = (char)(0xE0 | (u >> 12)); *out++ = (char)(0x80 | ((u >> 6) & 0x3F)); *out++ = (char)(0x80 | (u & 0x3F)); }
@@ -67,13 +71,14 @@ unsigned long StringCrossFootRH(int key, int lengthD, const char *textD, char *t
 unsigned long StringCrossFootRD(int key, int lengthD, const char *textH, char *textD)
 {
     unsigned long sum = 0;
-    char *out = textD;
+    char *out = textD, *next;
     int i;
     for (i = 0; i < lengthD / 2; i++) {
         unsigned char e = (unsigned char)(hexval(textH[2 * i]) << 4 | hexval(textH[2 * i + 1]));
         unsigned char b = e ^ keybyte(key, i, sum);
         sum += b;
-        out = put_utf8(out, b);
+        if ((next = put_utf8(out, textD + lengthD / 2, b)) == NULL) break;
+        out = next;
     }
     *out = '\0';
     return sum;

@@ -544,7 +544,7 @@ namespace Daltetec.Pelriro.Sys.Login.Common.Database
 				return "";
 			}
 			string pwd = LoginBase.StringCrossFootRD(5, cryptedPwd).ToLower();
-			pwd = (pwd.Length >= userName.Length) ? pwd.Substring(userName.Length) : pwd;
+			pwd = (pwd.Length >= userName.Trim().Length) ? pwd.Substring(userName.Trim().Length) : pwd;
 			string toBeEncrypted = String.Format("{0}{1}", userName.ToUpper().Trim(), pwd);
 			return LoginBase.StringCrossFoot(5, toBeEncrypted);
 		}

@@ -7,7 +7,7 @@ namespace Daltetec.Pelriro.Utils.Database
 {
     /// <summary>
     /// IDatabase über einen ADO.NET-Provider: Provider (providerName) und Verbindungszeichenfolge kommen aus dem
-    /// Eintrag in connectionStrings der Anwendungskonfiguration. Die Verbindung wird beim ersten Zugriff geöffnet
+    /// Eintrag in connectionStrings der Anwendungskonfiguration (oder aus dem übergebenen Eintrag). Die Verbindung wird beim ersten Zugriff geöffnet
     /// und bleibt bis Dispose offen.
     /// </summary>
     public class ProviderDatabase : IDatabase
@@ -17,14 +17,24 @@ namespace Daltetec.Pelriro.Utils.Database
         DbConnection _Connection;
 
         public ProviderDatabase(string connectionStringName)
+            : this(Configured(connectionStringName))
+        {
+        }
+
+        public ProviderDatabase(ConnectionStringSettings settings)
+        {
+            _Factory = DbProviderFactories.GetFactory(settings.ProviderName);
+            _ConnectionString = settings.ConnectionString;
+        }
+
+        static ConnectionStringSettings Configured(string connectionStringName)
         {
             ConnectionStringSettings settings = ConfigurationManager.ConnectionStrings[connectionStringName];
             if (settings == null)
             {
                 throw new ConfigurationErrorsException(String.Format("Die Verbindungszeichenfolge '{0}' fehlt in der Konfiguration.", connectionStringName));
             }
-            _Factory = DbProviderFactories.GetFactory(settings.ProviderName);
-            _ConnectionString = settings.ConnectionString;
+            return settings;
         }
 
         DbCommand CreateCommand(string query, DbParameter[] parameters)

@@ -278,7 +278,7 @@ namespace Daltetec.Pelriro.Sys.Login.Common
                 }
                 else
                 {
-                    _CheckUserPasswordMeldung = _LoginControl.WrongPasswordMessage(invalidLogins, changePasswordRequest, _Settings.MaxInvalidLogins, true);
+                    _CheckUserPasswordMeldung = _LoginControl.WrongPasswordMessage(invalidLogins, changePasswordRequest, _Settings.MaxInvalidLogins, loginQueryResult.LoginDisabled);
                     return false;
                 }
             }
