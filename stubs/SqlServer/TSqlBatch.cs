@@ -55,7 +55,7 @@ namespace SqlServerStandIn {
 
         private TSqlBatch(SqlServerConnection connection, Dictionary<string, object> variables, List<ResultSet> results) {
             _Connection = connection;
-            _Variables = variables;
+            _Variables = new Dictionary<string, object>(variables, StringComparer.OrdinalIgnoreCase);
             Results = results;
         }
 
@@ -243,7 +243,8 @@ namespace SqlServerStandIn {
                         } else if (string.Equals(t.Text, "@@IDENTITY", StringComparison.OrdinalIgnoreCase)) {
                             text = "last_insert_rowid()";
                         } else {
-                            text = t.Text;
+                            // T-SQL variable names ignore case; SQLite's parameter names do not.
+                            text = t.Text.ToLowerInvariant();
                         }
                         break;
                     case TokenKind.String:
@@ -361,7 +362,7 @@ namespace SqlServerStandIn {
                     if (t.Is("CASE")) caseDepth++;
                     else if (t.Is("END") && caseDepth > 0) caseDepth--;
                     else if (t.Is("END")) break;
-                    else if (_Starters.Any(t.Is) && !Continues(t, kind, result)) break;
+                    else if (caseDepth == 0 && _Starters.Any(t.Is) && !Continues(t, kind, result)) break;
                 }
                 result.Add(t);
             }
@@ -558,7 +559,7 @@ namespace SqlServerStandIn {
         /// <summary>Whether a SELECT list item is a column reference or has an alias.</summary>
         private static bool Named(List<Token> item) {
             var last = item[item.Count - 1];
-            if (last.Kind != TokenKind.Word) return false;
+            if (last.Kind != TokenKind.Word || last.Is("END")) return false;
             if (item.Count == 1 || item[item.Count - 2].IsSymbol(".") && item.Take(item.Count - 1).All(x => x.Kind == TokenKind.Word || x.IsSymbol("."))) return true;
             var before = item[item.Count - 2];
             return before.Is("AS") || before.IsSymbol(")") || before.Kind != TokenKind.Symbol;
@@ -624,27 +625,39 @@ namespace SqlServerStandIn {
 
         #region SQLite
 
+        /// <summary>Runs a SQLite command; its errors name the SQLite text they came from.</summary>
+        private T Run<T>(string sql, Dictionary<string, object> values, Func<SqliteCommand, T> run) {
+            using (var command = Command(sql, values)) {
+                try {
+                    return run(command);
+                } catch (SqliteException e) {
+                    throw new SqlServerException(e.Message + " (SQLite:" + sql + ")", e);
+                }
+            }
+        }
+
         private SqliteCommand Command(string sql, Dictionary<string, object> values) {
             var command = _Connection.CreateSqliteCommand(sql);
             foreach (var v in values ?? _Variables) {
-                if (sql.IndexOf(v.Key, StringComparison.OrdinalIgnoreCase) >= 0) command.Parameters.AddWithValue(v.Key, SqlServerParameter.ToSqlite(v.Value));
+                if (sql.IndexOf(v.Key, StringComparison.OrdinalIgnoreCase) >= 0) command.Parameters.AddWithValue(v.Key.ToLowerInvariant(), SqlServerParameter.ToSqlite(v.Value));
             }
             return command;
         }
 
         private int Sql(string sql, Dictionary<string, object> values) {
-            using (var command = Command(sql, values)) return command.ExecuteNonQuery();
+            return Run(sql, values, c => c.ExecuteNonQuery());
         }
 
         private object Scalar(string sql, Dictionary<string, object> values = null) {
-            using (var command = Command(sql, values)) {
-                var value = command.ExecuteScalar();
-                return value == DBNull.Value ? null : value;
-            }
+            var value = Run(sql, values, c => c.ExecuteScalar());
+            return value == DBNull.Value ? null : value;
         }
 
         private ResultSet Query(string sql, HashSet<int> int64Columns) {
-            using (var command = Command(sql, null))
+            return Run(sql, null, c => Read(c, int64Columns));
+        }
+
+        private static ResultSet Read(SqliteCommand command, HashSet<int> int64Columns) {
             using (var reader = command.ExecuteReader()) {
                 int n = reader.FieldCount;
                 var result = new ResultSet { Names = new string[n], DataTypeNames = new string[n], Types = new Type[n] };
