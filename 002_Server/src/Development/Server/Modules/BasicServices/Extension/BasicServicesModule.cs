@@ -100,7 +100,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 
     public void SaveConfiguration(string configurationName, List<ConfigurationPropertyPoco> configurationProperties)
     {
-      if (this.ServiceLocator.GetInstance<IAdministrationSvc>().GetServerOperationMode() != ServerOperationMode.ConfigMaintenanceMode)
+      if (this.ServiceLocator.GetInstance<IAdministrationSvc>().GetServerOperationMode() != ServerOperationMode.ApplyingChanges)
         throw new System.InvalidOperationException("UpdateConfiguration must not be called from outside IAdministrationSvc.");
 
       if (String.IsNullOrEmpty(configurationName))

@@ -1080,7 +1080,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                         {
                             if (System.IO.Directory.Exists(tdDataSource.ConfigurationPropertyValue))
                             {
-                                var fileName = tdDataSource.ConfigurationPropertyValue + "\\" + Guid.NewGuid().ToString() + ".txt";
+                                var fileName = tdDataSource.ConfigurationPropertyValue + "/" + Guid.NewGuid().ToString() + ".txt";
                                 using (System.IO.File.Create(fileName)) { }
                                 System.IO.File.Delete(fileName);
                                 valideDirectory = true;
