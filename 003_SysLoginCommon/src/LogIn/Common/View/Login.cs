@@ -11,18 +11,21 @@ namespace Daltetec.Pelriro.Sys.Login.Common.View
     public class Login : UserControl
     {
         System.Windows.Forms.Label _Header = new System.Windows.Forms.Label { Name = "_Header", Font = new Font(FontFamily.GenericSansSerif, 11f, FontStyle.Bold), Location = new Point(10, 10), Size = new Size(310, 22) };
-        System.Windows.Forms.Label _License = new System.Windows.Forms.Label { Name = "_License", ForeColor = Color.DarkRed, AutoSize = true, Visible = false };
+        System.Windows.Forms.Label _License = new System.Windows.Forms.Label { Name = "_License", ForeColor = Color.DarkRed, AutoSize = true };
         System.Windows.Forms.Label _UserNameLabel = new System.Windows.Forms.Label { Text = "Benutzer:", AutoSize = true };
         TextBox _UserName = new TextBox { Name = "_UserName", Width = 200 };
         System.Windows.Forms.Label _PasswordLabel = new System.Windows.Forms.Label { Text = "Kennwort:", AutoSize = true };
         TextBox _Password = new TextBox { Name = "_Password", PasswordChar = '*', Width = 200 };
         CheckBox _Expand = new CheckBox { Name = "_Expand", Text = "Kennwort ändern", AutoSize = true };
-        ChangePassword _ChangePassword = new ChangePassword { Name = "_ChangePassword", Visible = false };
-        CheckBox _Clearing = new CheckBox { Name = "_Clearing", Text = "Benutzer freischalten", AutoSize = true, Visible = false };
+        ChangePassword _ChangePassword = new ChangePassword { Name = "_ChangePassword" };
+        CheckBox _Clearing = new CheckBox { Name = "_Clearing", Text = "Benutzer freischalten", AutoSize = true };
         Button _Ok = new Button { Name = "_Ok", Text = "OK" };
         Button _Cancel = new Button { Name = "_Cancel", Text = "Abbrechen" };
         Button _Help = new Button { Name = "_Help", Text = "Hilfe" };
         bool _ChangePasswordRequest;
+        bool _LicenseVisible;
+        bool _PasswordVisible = true;
+        bool _ClearingVisible;
 
         public Login()
         {
@@ -48,7 +51,7 @@ namespace Daltetec.Pelriro.Sys.Login.Common.View
         {
             set
             {
-                _License.Visible = value != DateTime.MinValue;
+                _LicenseVisible = value != DateTime.MinValue;
                 _License.Text = string.Format("{0} bis {1:d}", WarningRule.Create(ErrorWeightTypes.Weight4).Description, value);
                 ArrangeControls();
             }
@@ -66,7 +69,7 @@ namespace Daltetec.Pelriro.Sys.Login.Common.View
 
         internal bool ChkClearingVisible
         {
-            set { _Clearing.Visible = value; ArrangeControls(); }
+            set { _ClearingVisible = value; ArrangeControls(); }
         }
 
         internal bool IsChkClearingChecked { get { return _Clearing.Checked; } }
@@ -83,8 +86,7 @@ namespace Daltetec.Pelriro.Sys.Login.Common.View
 
         internal void SetPasswordVisibleState(bool visible)
         {
-            _Password.Visible = visible;
-            _PasswordLabel.Visible = visible;
+            _PasswordVisible = visible;
             ArrangeControls();
         }
 
@@ -93,27 +95,32 @@ namespace Daltetec.Pelriro.Sys.Login.Common.View
             set { _ChangePassword.MinimumPasswordLength = value; }
         }
 
+        bool ChangePasswordOpen { get { return _ChangePasswordRequest || _Expand.Checked; } }
+
         /// <summary>
-        /// Ordnet die sichtbaren Steuerelemente untereinander an.
+        /// Zeigt die Steuerelemente des Modus und ordnet sie untereinander an.
         /// </summary>
         void ArrangeControls()
         {
+            _License.Visible = _LicenseVisible;
+            _Password.Visible = _PasswordLabel.Visible = _PasswordVisible;
+            _Expand.Visible = !_ChangePasswordRequest;
+            _ChangePassword.Visible = ChangePasswordOpen;
+            _Clearing.Visible = _ClearingVisible;
             int y = 40;
-            if (_License.Visible) { _License.Location = new Point(10, y); y += 24; }
+            if (_LicenseVisible) { _License.Location = new Point(10, y); y += 24; }
             _UserNameLabel.Location = new Point(10, y + 3);
             _UserName.Location = new Point(120, y);
             y += 28;
-            if (_Password.Visible)
+            if (_PasswordVisible)
             {
                 _PasswordLabel.Location = new Point(10, y + 3);
                 _Password.Location = new Point(120, y);
                 y += 28;
             }
-            _Expand.Visible = !_ChangePasswordRequest;
-            if (_Expand.Visible) { _Expand.Location = new Point(120, y); y += 26; }
-            _ChangePassword.Visible = _ChangePasswordRequest || _Expand.Checked;
-            if (_ChangePassword.Visible) { _ChangePassword.Location = new Point(10, y); y += _ChangePassword.Height + 4; }
-            if (_Clearing.Visible) { _Clearing.Location = new Point(120, y); y += 26; }
+            if (!_ChangePasswordRequest) { _Expand.Location = new Point(120, y); y += 26; }
+            if (ChangePasswordOpen) { _ChangePassword.Location = new Point(10, y); y += _ChangePassword.Height + 4; }
+            if (_ClearingVisible) { _Clearing.Location = new Point(120, y); y += 26; }
             y += 6;
             _Ok.Location = new Point(85, y);
             _Cancel.Location = new Point(165, y);
@@ -124,7 +131,7 @@ namespace Daltetec.Pelriro.Sys.Login.Common.View
         void OnOk()
         {
             string newPassword = null;
-            if (_ChangePassword.Visible)
+            if (ChangePasswordOpen)
             {
                 string error = _ChangePassword.ConfirmationError;
                 if (error != null)
