@@ -116,6 +116,27 @@ namespace Daltetec.Framework.Server.Core.Infrastructure {
             return false;
         }
 
+        // Mono's ConfigurationElementCollection neither carries a collection element's own attributes into the saved copy
+        // (Unmerge) nor writes them (SerializeElement): a saved datastore would lose name, dataSource and database.
+        protected override void Unmerge(ConfigurationElement sourceElement, ConfigurationElement parentElement, ConfigurationSaveMode saveMode) {
+            base.Unmerge(sourceElement, parentElement, saveMode);
+            var source = (DatastoreConfiguration)sourceElement;
+            foreach (ConfigurationProperty property in Properties) {
+                base[property] = source[property];
+            }
+        }
+
+        protected override bool SerializeElement(System.Xml.XmlWriter writer, bool serializeCollectionKey) {
+            if (writer != null && !serializeCollectionKey && Type.GetType("Mono.Runtime") != null) {
+                foreach (ConfigurationProperty property in Properties) {
+                    if (base[property] != null && !Equals(base[property], property.DefaultValue)) {
+                        writer.WriteAttributeString(property.Name, property.Converter.ConvertToInvariantString(base[property]));
+                    }
+                }
+            }
+            return base.SerializeElement(writer, serializeCollectionKey) || writer != null;
+        }
+
         protected override ConfigurationElement CreateNewElement() {
             return new DatastoreConfigurationKeyword();
         }
