@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using Daltetec.Pelriro.Sys.Common.Resources;
 using Daltetec.Pelriro.Sys.Login.Common;
 using Daltetec.Pelriro.Sys.Login.Common.Database;
 using Daltetec.Pelriro.Utils.Database;
@@ -11,6 +12,11 @@ namespace Daltetec.Pelriro.Sys.Login.Example
     /// </summary>
     class ExampleLogin : LoginBase
     {
+        public ExampleLogin()
+        {
+            FormIcon = ImageConst.Login;
+        }
+
         public override LoginSettings GetDefaultSettings()
         {
             LoginSettings settings = LoginSettings.Create(6, 90, true, true, true);

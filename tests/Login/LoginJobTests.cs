@@ -176,6 +176,18 @@ namespace Backend.Tests.Login
         }
 
         [Fact]
+        public void LegacyPassword_IsAcceptedAndMigratedToTheNewFormat()
+        {
+            Execute(string.Format("UPDATE SYS_Passwort SET Passwort = '{0}', info = '{1}' WHERE Ps_Id = 1", LoginBase.StringCrossFoot(5, "Alt#2000"), LoginBase.StringCrossFoot(3, "admin")));
+            Assert.True(NewLogin().CheckUserPassword(1, "Alt#2000"));
+            Assert.Equal(LoginBase.StringCrossFoot(5, "ADMINAlt#2000"), Scalar<string>("SELECT Passwort FROM SYS_Passwort WHERE Ps_Id = 1"));
+            using (SqlServerLoginQueries queries = new SqlServerLoginQueries(NewDatabase()))
+            {
+                Assert.True(queries.CheckVersion("admin"));
+            }
+        }
+
+        [Fact]
         public void ChangePasswordApi_ByEmployeeId_SetsThePasswordExpiredSinceYesterday()
         {
             Execute("UPDATE Person_V4 SET Ps_MitarbeiterId = 10 WHERE ps_id = 1");
