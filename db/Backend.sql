@@ -228,6 +228,27 @@ GO
 INSERT INTO [dbo].[tLookup] ([ID], [dcTable], [dcIDField], [dcComment], [dcVersionHaupt], [dcVersionNeben], [dcVersionRevision], [dcBuild])
 VALUES (1, N'_dbVersion', N'', N'', 1, 0, 0, 0);
 
+-- Settings: a page with a category and two definitions (one with drop-down values), their defaults, a help topic;
+-- the legacy option that SettingService mirrors into tUserSettings; the principal of the person admin.
+INSERT INTO [dbo].[SYSt_HelpTopic] ([SYSt_HelpTopic_Id], [HelpUri], [HelpTopicName])
+VALUES ('5e7a0c51-0000-4000-8000-000000000001', N'help/settings.html', N'Einstellungen');
+INSERT INTO [dbo].[SYSt_SettingPage] ([SYSt_SettingPage_Id], [DisplayNameKey], [DisplayNameBaseKey], [SortId], [SYSt_HelpTopic_Id])
+VALUES ('5e7a0c51-0000-4000-8000-000000000002', 'General', 'Daltetec.Framework.Client.Core.Infrastructure.SettingResources', 1, '5e7a0c51-0000-4000-8000-000000000001');
+INSERT INTO [dbo].[SYSt_SettingCategory] ([SYSt_SettingCategory_Id], [DisplayNameKey], [DisplayNameBaseKey], [SortId], [SYSt_SettingPage_Id])
+VALUES ('5e7a0c51-0000-4000-8000-000000000003', 'Display', 'Daltetec.Framework.Client.Core.Infrastructure.SettingResources', 1, '5e7a0c51-0000-4000-8000-000000000002');
+INSERT INTO [dbo].[SYSt_SettingDefinition] ([SYSt_SettingDefinition_Id], [SYSt_SettingCategory_Id], [DisplayNameKey], [DisplayNameBaseKey], [DescriptionKey], [DescriptionBaseKey], [ControlType], [ValidScopes], [SortId])
+VALUES ('5e7a0c51-0000-4000-8000-000000000004', '5e7a0c51-0000-4000-8000-000000000003', 'Language', 'Daltetec.Framework.Client.Core.Infrastructure.SettingResources', 'LanguageDescription', 'Daltetec.Framework.Client.Core.Infrastructure.SettingResources', 'ComboBox', 3, 1),
+       ('5e7a0c51-0000-4000-8000-000000000005', '5e7a0c51-0000-4000-8000-000000000003', 'ShowToolTips', 'Daltetec.Framework.Client.Core.Infrastructure.SettingResources', 'ShowToolTipsDescription', 'Daltetec.Framework.Client.Core.Infrastructure.SettingResources', 'CheckBox', 3, 2);
+INSERT INTO [dbo].[SYSt_SettingDropDownValue] ([SYSt_SettingDropDownValue_Id], [SYSt_SettingDefinition_Id], [SettingValue], [DisplayNameKey], [DisplayNameBaseKey], [SortId])
+VALUES ('5e7a0c51-0000-4000-8000-000000000006', '5e7a0c51-0000-4000-8000-000000000004', N'de', 'German', 'Daltetec.Framework.Client.Core.Infrastructure.SettingResources', 1),
+       ('5e7a0c51-0000-4000-8000-000000000007', '5e7a0c51-0000-4000-8000-000000000004', N'en', 'English', 'Daltetec.Framework.Client.Core.Infrastructure.SettingResources', 2);
+INSERT INTO [dbo].[SYSt_Setting] ([SYSt_Setting_Id], [SYSt_SettingDefinition_Id], [IsDefault], [SettingKey], [SettingValue])
+VALUES ('5e7a0c51-0000-4000-8000-000000000008', '5e7a0c51-0000-4000-8000-000000000004', 1, 'Language', N'de'),
+       ('5e7a0c51-0000-4000-8000-000000000009', '5e7a0c51-0000-4000-8000-000000000005', 1, 'ShowToolTips', N'True');
+INSERT INTO [dbo].[tOptions] ([flOptionTree], [dcKey], [dcNameGUI], [dlGueltigkeit], [dlDatatype], [dcDefaultValue], [CellTemplate], [Obsolete], [dlSetuptyp])
+VALUES (1, 'ShowToolTips', 'Tooltips anzeigen', 1, 11, '-1', 0, 0, 0);
+INSERT INTO [dbo].[SYSt_Principal] ([SYSt_Principal_Id], [Ps_Id]) VALUES ('5e7a0c51-0000-4000-8000-00000000000a', 1);
+
 INSERT INTO [dbo].[Person_V4] ([ps_id], [Ps_Kurzname]) VALUES (1, N'admin');
 -- Password "Pelriro#1" of admin, encrypted as LoginBase does (StringCrossFoot(5, "ADMIN" + password)); info marks the 8.7 format.
 INSERT INTO [dbo].[SYS_Passwort] ([Ps_Id], [Passwort], [Auslaufdatum], [Gesperrt], [IStLeerePwAnzeigeAktiv], [info])
