@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using Daltetec.Framework.Server.Core.Infrastructure.DataAccess;
 using Daltetec.Framework.Server.Core.Setting;
 using Daltetec.Framework.Shared.Core.BasicServices.Common;
 using Daltetec.Framework.Shared.Core.BasicServices.Settings;
@@ -62,6 +63,27 @@ namespace Backend.Tests.Server {
             _Service.ModifySetting(SettingCmcBase.CreateChangeInfo(ChangeKind.Delete, setting));
             Assert.Empty(_Service.GetAllSettingByPrincipalAndCompany(false, AdminPrincipal, null));
             Assert.Null(Eventually(() => cmc.GetSetting("Language", AdminPrincipal, null), null));
+        }
+
+        [Fact]
+        public void ModifySetting_KeepsTheLegacyUserSettingMirrored() {
+            var dataLayer = _Server.ServiceLocator.GetInstance<ISettingDataLayer>();
+            Func<string> legacyValue = () => {
+                using (var connection = _Server.ServiceLocator.GetInstance<IDatabaseConnectionsManager>().CreateConnection())
+                    return dataLayer.GetAllLegacyUserSettingByKeyAndPrincipal(connection, 1, "ShowToolTips", 1).SingleOrDefault()?.dmValue;
+            };
+            var setting = new SettingPoco { SYSt_Setting_Id = Guid.NewGuid(), SYSt_SettingDefinition_Id = ShowToolTipsDefinition, IsDefault = false,
+                SettingKey = "ShowToolTips", SettingValue = "False", SYSt_Principal_Id = AdminPrincipal, Company_Id = null, RowVersion = null };
+
+            setting = _Service.ModifySetting(SettingCmcBase.CreateChangeInfo(ChangeKind.Insert, setting));
+            Assert.Equal("0", legacyValue());
+
+            setting.SettingValue = "True";
+            setting = _Service.ModifySetting(SettingCmcBase.CreateChangeInfo(ChangeKind.Update, setting));
+            Assert.Equal("-1", legacyValue());
+
+            _Service.ModifySetting(SettingCmcBase.CreateChangeInfo(ChangeKind.Delete, setting));
+            Assert.Null(legacyValue());
         }
 
         [Fact]

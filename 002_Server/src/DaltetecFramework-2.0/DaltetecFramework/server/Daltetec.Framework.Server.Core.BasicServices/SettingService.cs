@@ -121,6 +121,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                 {
                     legacySetting = new LegacyUserSettingPoco
                     {
+                        IDUserSettings = 0, Timestamp = null,
                         dlKey = 1,
                         dcSubKey = dcSubKey,
                         flMitarbeiter = flMitarbeiter,
