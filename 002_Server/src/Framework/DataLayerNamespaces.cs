@@ -1,5 +1,5 @@
-// Namespaces that the data layer's files import (some only through using aliases) but take no type from.
-// An empty declaration is all that the using directives need.
+// Namespaces that the module's files import (some only through using aliases) but take no type from, Prism's
+// Composite.Logging among them. An empty declaration in this assembly is all that the using directives need.
 namespace Daltetec.Framework.Server.Core.BasicServices.Caching { }
 namespace Daltetec.Framework.Server.Core.BusinessLogic { }
 namespace Daltetec.Framework.Server.Core.DataLayerInterfaces { }
@@ -20,10 +20,8 @@ namespace Daltetec.Framework.Server.Core.Infrastructure.ProcessLogger { }
 namespace Daltetec.Framework.Server.Core.Infrastructure.Security { }
 namespace Daltetec.Framework.Server.Modules.BasicServices.Properties { }
 namespace Daltetec.Framework.Shared.Core { }
-namespace Daltetec.Framework.Shared.Core.AccessControl { }
 namespace Daltetec.Framework.Shared.Core.AccessControl.Authorisation { }
 namespace Daltetec.Framework.Shared.Core.AccessControl.Principals { }
-namespace Daltetec.Framework.Shared.Core.BasicServices { }
 namespace Daltetec.Framework.Shared.Core.BasicServices.Access { }
 namespace Daltetec.Framework.Shared.Core.BasicServices.Caching { }
 namespace Daltetec.Framework.Shared.Core.BasicServices.Comments { }
@@ -40,7 +38,6 @@ namespace Daltetec.Framework.Shared.Core.Infrastructure.Security { }
 namespace Daltetec.Framework.Shared.Core.Shared { }
 namespace Daltetec.Framework.Shared.Core.SharedFunctions.DaltetecFwLinqExtensions { }
 namespace Daltetec.Framework.Shared.Core.StructuredTables { }
-namespace Daltetec.Framework.Shared.Modules.BasicServices { }
 namespace Daltetec.Framework.Shared.Modules.BasicServices.BasicConstant { }
 namespace Daltetec.Framework.Shared.Modules.BasicServices.Settings { }
 namespace Daltetec.Framework.Shared.Modules.BasicServices.Settings.MoDataTypes { }
