@@ -349,7 +349,8 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 
 
             LoggingHelper.Write(TraceEventType.Verbose, "Apply changes in {0} seconds", seconds.ToString());
-            _ApplyChangesTimer = new Timer(OnApplyChangesElapsed, channel, TimeSpan.FromSeconds(seconds),
+            _ApplyChangesTimer = new Timer(OnApplyChangesElapsed, channel, Timeout.Infinite, Timeout.Infinite);
+            _ApplyChangesTimer.Change(TimeSpan.FromSeconds(seconds),
                                            TimeSpan.FromMilliseconds(-1));
         }
 
