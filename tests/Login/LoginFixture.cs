@@ -15,7 +15,7 @@ namespace Backend.Tests.Login
     {
         protected const string Password = "Pelriro#1";
         protected const string NewPassword = "Neu#Kennwort2";
-        readonly string _Folder = Path.Combine(Path.GetTempPath(), "login-" + Guid.NewGuid().ToString("N"));
+        protected readonly string _Folder = Path.Combine(Path.GetTempPath(), "login-" + Guid.NewGuid().ToString("N"));
 
         protected LoginFixture()
         {

@@ -1,8 +1,11 @@
 using System;
+using System.Configuration;
+using System.IO;
 using System.Windows.Forms;
 using Daltetec.Pelriro.Sys.Login.Common;
 using Daltetec.Pelriro.Sys.Login.Common.Database;
 using Daltetec.Pelriro.Utils;
+using Daltetec.Pelriro.Utils.Database;
 using Interop.srvBS;
 using Xunit;
 
@@ -123,6 +126,34 @@ namespace Backend.Tests.Login
         }
 
         [Fact]
+        public void WrongPasswords_LockTheAccountOnlyAtTheLimitTheQueriesSet()
+        {
+            Execute("EXEC [dbo].[S_WAC_TsenitNET_Set_UserSetting] 0, 'Daltetec.Pelriro.Sys.Login.MaxInvalidlogins', 0, 0, '-1'");
+            TestLogin login = new TestLogin { LoginFormText = "Pelriro", DbQueries = new FiveAttemptsQueries(NewDatabase()) };
+            login.ReadSettings();
+            using (DialogDriver driver = new DialogDriver().Ok("admin", "a").Answer().Ok("admin", "b").Answer().Ok("admin", "c").Answer().Cancel())
+            {
+                Assert.Equal(DialogResult.Cancel, login.ShowLoginDialog(null, "admin").DialogResult);
+                Assert.Equal(new[] { WrongPassword, WrongPassword + " Verbleibende Versuche: 3", WrongPassword + " Verbleibende Versuche: 2" }, driver.Messages);
+            }
+            Assert.Equal(0L, Scalar<long>("SELECT Gesperrt FROM SYS_Passwort WHERE Ps_Id = 1"));
+        }
+
+        class FiveAttemptsQueries : SqlServerLoginQueries
+        {
+            public FiveAttemptsQueries(IDatabase db) : base(db)
+            {
+            }
+
+            public override LoginSettings ReadSettings(LoginSettings defaultSetting)
+            {
+                LoginSettings settings = base.ReadSettings(defaultSetting);
+                settings.MaxInvalidLogins = 5;
+                return settings;
+            }
+        }
+
+        [Fact]
         public void ChangePasswordDialog_ByEmployeeId_ChangesThatUsersPassword()
         {
             Execute("INSERT INTO Person_V4 (ps_id, Ps_Kurzname, Ps_MitarbeiterId) VALUES (2, 'bert', 20)");
@@ -194,6 +225,21 @@ namespace Backend.Tests.Login
             NewLogin().ChangePassword(10, NewPassword);
             Assert.Equal(LoginBase.StringCrossFoot(5, "ADMIN" + NewPassword), Scalar<string>("SELECT Passwort FROM SYS_Passwort WHERE Ps_Id = 1"));
             Assert.Equal(DateTime.Today.AddDays(-1), Scalar<DateTime>("SELECT Auslaufdatum FROM SYS_Passwort WHERE Ps_Id = 1"));
+        }
+
+        [Fact]
+        public void ProviderDatabase_OpensAgainAfterAFailedOpen_AndReadsNullableScalars()
+        {
+            string blocked = Path.Combine(_Folder, "blocked");
+            File.WriteAllText(blocked, "");
+            string provider = ConfigurationManager.ConnectionStrings["Pelriro"].ProviderName;
+            using (IDatabase db = new ProviderDatabase(new ConnectionStringSettings("Pelriro", "Data Source=" + blocked + ";Initial Catalog=Pelriro", provider)))
+            {
+                Assert.ThrowsAny<Exception>(() => db.ExecuteScalar<int?>("SELECT ps_id FROM Person_V4 WHERE Ps_Kurzname = 'admin'"));
+                File.Delete(blocked);
+                Assert.Equal(1, db.ExecuteScalar<int?>("SELECT ps_id FROM Person_V4 WHERE Ps_Kurzname = 'admin'"));
+                Assert.Null(db.ExecuteScalar<int?>("SELECT ps_id FROM Person_V4 WHERE Ps_Kurzname = 'niemand'"));
+            }
         }
 
         [Fact]

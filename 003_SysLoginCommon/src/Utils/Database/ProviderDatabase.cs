@@ -41,9 +41,10 @@ namespace Daltetec.Pelriro.Utils.Database
         {
             if (_Connection == null)
             {
-                _Connection = _Factory.CreateConnection();
-                _Connection.ConnectionString = _ConnectionString;
-                _Connection.Open();
+                DbConnection connection = _Factory.CreateConnection();
+                connection.ConnectionString = _ConnectionString;
+                connection.Open();
+                _Connection = connection;
             }
             DbCommand command = _Connection.CreateCommand();
             command.CommandText = query;
@@ -89,7 +90,7 @@ namespace Daltetec.Pelriro.Utils.Database
                 {
                     return default(T);
                 }
-                return (T)Convert.ChangeType(value, typeof(T));
+                return (T)Convert.ChangeType(value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
             }
         }
 

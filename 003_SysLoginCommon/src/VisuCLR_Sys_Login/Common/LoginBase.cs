@@ -588,7 +588,7 @@ namespace Daltetec.Pelriro.Sys.Login.Common
                 else
                 {
                     _LoginControl.ShowWrongPasswordMessage(invalidLogins, changePasswordRequest, _Settings.MaxInvalidLogins, loginQueryResult.LoginDisabled);
-                    if (_Settings.MaxInvalidLogins > 0 && invalidLogins > 1)
+                    if (_Settings.MaxInvalidLogins > 0 && invalidLogins + 1 >= _Settings.MaxInvalidLogins)
                     {
                         _DbQueries.DisableUser(loginQueryResult.UserId);
                     }
@@ -626,7 +626,7 @@ namespace Daltetec.Pelriro.Sys.Login.Common
 
             if (!loginQueryResult.UserExists)
             {
-                if (!loginAttemptCounterShowForm)
+                if (!loginAttemptCounterShowForm && !silentMode)
                 {
                     _LoginControl.ShowWrongUserMessage();
                 }

@@ -12,7 +12,9 @@ namespace Daltetec.Pelriro.Sys.Login.Common
         private static string GetMd5Hash(byte[] input)
         {
             // Get the hash code
-            byte[] hash = _MD5.ComputeHash(input);
+            byte[] hash;
+            lock (_MD5)
+                hash = _MD5.ComputeHash(input);
             
             // Build the string
             StringBuilder sb = new StringBuilder();

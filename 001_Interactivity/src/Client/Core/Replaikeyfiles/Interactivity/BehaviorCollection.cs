@@ -15,13 +15,29 @@ namespace Daltetec.Framework.Client.Core.Interactivity {
         }
 
         protected override void InsertItem(int index, Behavior item) {
-            base.InsertItem(index, item);
             item.Attach(_AssociatedObject);
+            base.InsertItem(index, item);
+        }
+
+        protected override void SetItem(int index, Behavior item) {
+            Behavior old = this[index];
+            item.Attach(_AssociatedObject);
+            if (old != item) {
+                old.Detach();
+            }
+            base.SetItem(index, item);
         }
 
         protected override void RemoveItem(int index) {
             this[index].Detach();
             base.RemoveItem(index);
+        }
+
+        protected override void ClearItems() {
+            foreach (Behavior item in this) {
+                item.Detach();
+            }
+            base.ClearItems();
         }
     }
 }
