@@ -129,6 +129,17 @@ namespace Backend.Tests.DataLayer {
         }
 
         [Fact]
+        public void InsertsRecordsWithoutKeyOrRowVersion_AndShapesTheCommandByEachPocoOfABatch() {
+            Assert.True(_DataLayer.InsertOrUpdateLegacyOptionTree(new LegacyOptionTreePoco { dcName = "t", dlPosition = 1, dlKey = 1 }).idOptionTree > 0);
+            Assert.NotNull(_DataLayer.InsertOrUpdateSetting(new SettingPoco { SYSt_Setting_Id = Guid.Empty, IsDefault = true, SettingKey = "Key", SettingValue = "v" }));
+
+            var batch = _DataLayer.InsertOrUpdatePreparedLegacyOptionTree(new[] {
+                new LegacyOptionTreePoco { idOptionTree = 0, dcName = "a", dlPosition = 1, dlKey = 1, dlColumnWidth = 10, timestamp = null },
+                new LegacyOptionTreePoco { idOptionTree = 0, dcName = "b", dlPosition = 2, dlKey = 1, timestamp = null } }).ToList();
+            Assert.Equal(new int?[] { 10, null }, batch.Select(t => t.dlColumnWidth));
+        }
+
+        [Fact]
         public void StreamsTheCountThenThePocos() {
             SettingDefinitionPoco definition = _DataLayer.InsertOrUpdateSettingDefinition(new SettingDefinitionPoco {
                 SYSt_SettingDefinition_Id = Guid.Empty, SYSt_SettingCategory_Id = Guid.NewGuid(), DisplayNameKey = "k", DisplayNameBaseKey = "b",

@@ -5,6 +5,7 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
+using System.Text.RegularExpressions;
 using Daltetec.Framework.Server.Core.Infrastructure;
 using Daltetec.Framework.Server.Core.Infrastructure.DataAccess;
 using Daltetec.Framework.Server.Host;
@@ -157,14 +158,27 @@ namespace Backend.Tests.Server {
         [Fact]
         public void AdministrativeMode_RefusesWrongLegitimationAndWrongOperationMode() {
             Assert.Equal("AdministrativeModeNotRequested", ErrorKey(() => Service.WriteConfiguration(Guid.NewGuid(), null)));
+            Assert.Equal("InvalidLegitimation", ErrorKey(() => Service.QueueDatabaseTask(Guid.NewGuid(), "UpdateReports", 7, 500, new List<string>())));
             var legitimation = Service.RequestAdministrativeMode(true);
             Assert.Equal(ServerOperationMode.AdministratorOnlineMode, Service.GetServerOperationMode());
-            Assert.Equal("InvalidServerOperationMode", ErrorKey(() => Service.RequestAdministrativeMode(false)));
+            // A client that reconnects and asks again gets the legitimation it holds.
+            Assert.Equal(legitimation, Service.RequestAdministrativeMode(false));
+            Assert.Equal("InvalidLegitimation", ErrorKey(() => Service.QueueDatabaseTask(Guid.NewGuid(), "UpdateReports", 7, 500, new List<string>())));
             Assert.Equal("InvalidLegitimation", ErrorKey(() => Service.WriteConfiguration(Guid.NewGuid(), null)));
             Assert.Equal("InvalidLegitimation", ErrorKey(() => Service.StopAdministrativeModeAndApplyChanges(Guid.Empty, 0)));
             Assert.Equal("InvalidLegitimation", ErrorKey(() => Service.CancelAdministrativeMode(Guid.NewGuid())));
             Service.CancelAdministrativeMode(legitimation);
             Assert.Equal(ServerOperationMode.Running, Service.GetServerOperationMode());
+        }
+
+        [Fact]
+        public void TransactionDataConfiguration_MissingFromTheConfigFile_ReadsEmptyAndIsCreatedWhenSaved() {
+            File.WriteAllText(_ConfigFile, Regex.Replace(File.ReadAllText(_ConfigFile), "<(section name=\"|)transactionDataConfiguration[^>]*>", ""));
+            ConfigurationManager.RefreshSection("transactionDataConfiguration");
+            var readerWriter = _Server.ServiceLocator.GetInstance<IConfigReaderWriter>("transactionDataConfiguration");
+            Assert.Empty(readerWriter.LoadConfiguration());
+            readerWriter.SaveConfiguration(null, Change("transactionDataConfiguration", null, "dataSource", "daten").ConfigurationProperties);
+            Assert.Equal("daten", Value(readerWriter.LoadConfiguration().ToList(), "dataSource"));
         }
 
         [Fact]

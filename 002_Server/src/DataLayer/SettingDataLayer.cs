@@ -36,12 +36,9 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             {
                 sbSqlSelect.Append("MERGE [dbo].[tOptions] ");
                 sbSqlSelect.Append("USING (SELECT ");
-                if (poco.GetIsValidFast("idOptions"))
-                {
-                    sbSqlSelect.Append(isInit ? ", " : "");
-                    sbSqlSelect.Append("@idOptions AS [idOptions]");
-                    isInit = true;
-                }
+                sbSqlSelect.Append(isInit ? ", " : "");
+                sbSqlSelect.Append("@idOptions AS [idOptions]");
+                isInit = true;
                 if (poco.GetIsValidFast("flOptionTree"))
                 {
                     sbSqlSelect.Append(isInit ? ", " : "");
@@ -120,12 +117,9 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                     sbSqlSelect.Append("@dcServer AS [dcServer]");
                     isInit = true;
                 }
-                if (poco.GetIsValidFast("Timestamp"))
-                {
-                    sbSqlSelect.Append(isInit ? ", " : "");
-                    sbSqlSelect.Append("@Timestamp AS [Timestamp]");
-                    isInit = true;
-                }
+                sbSqlSelect.Append(isInit ? ", " : "");
+                sbSqlSelect.Append("@Timestamp AS [Timestamp]");
+                isInit = true;
                 if (poco.GetIsValidFast("CellTemplate"))
                 {
                     sbSqlSelect.Append(isInit ? ", " : "");
@@ -810,10 +804,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                 sbSqlSelect.Append("SELECT * FROM @tmpTab;");
             }
             List<System.Data.Common.DbParameter> pars = new List<System.Data.Common.DbParameter>();
-            if (poco.GetIsValidFast("idOptions"))
-            {
-                pars.Add(connection.CreateParameter("@idOptions", DbType.Int32, 4, 10, 0));
-            }
+            pars.Add(connection.CreateParameter("@idOptions", DbType.Int32, 4, 10, 0));
             if (poco.GetIsValidFast("flOptionTree"))
             {
                 pars.Add(connection.CreateParameter("@flOptionTree", DbType.Int32, 4, 10, 0));
@@ -866,10 +857,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             {
                 pars.Add(connection.CreateParameter("@dcServer", DbType.String, 255, 0, 0));
             }
-            if (poco.GetIsValidFast("Timestamp"))
-            {
-                pars.Add(connection.CreateParameter("@Timestamp", DbType.Binary, 8, 0, 0));
-            }
+            pars.Add(connection.CreateParameter("@Timestamp", DbType.Binary, 8, 0, 0));
             if (poco.GetIsValidFast("CellTemplate"))
             {
                 pars.Add(connection.CreateParameter("@CellTemplate", DbType.Int32, 4, 10, 0));

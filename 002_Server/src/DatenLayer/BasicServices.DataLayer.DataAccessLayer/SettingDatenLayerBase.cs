@@ -40,12 +40,9 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                 commandText.Append("MERGE [dbo].[tOptionTree] ");
                 commandText.Append("USING (SELECT ");
 
-                if (poco.GetIsValidFast(nameof(poco.idOptionTree)))
-                {
-                    commandText.Append(addComma ? ", " : "");
-                    commandText.Append("@idOptionTree AS [idOptionTree]");
-                    addComma = true;
-                }
+                commandText.Append(addComma ? ", " : "");
+                commandText.Append("@idOptionTree AS [idOptionTree]");
+                addComma = true;
                 if (poco.GetIsValidFast(nameof(poco.dcName)))
                 {
                     commandText.Append(addComma ? ", " : "");
@@ -112,12 +109,9 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                     commandText.Append("@ResxNameImage AS [ResxNameImage]");
                     addComma = true;
                 }
-                if (poco.GetIsValidFast(nameof(poco.timestamp)))
-                {
-                    commandText.Append(addComma ? ", " : "");
-                    commandText.Append("@timestamp AS [timestamp]");
-                    addComma = true;
-                }
+                commandText.Append(addComma ? ", " : "");
+                commandText.Append("@timestamp AS [timestamp]");
+                addComma = true;
                 commandText.Append(") [source] ");
                 commandText.Append(" ON [dbo].[tOptionTree].[idOptionTree] = [source].[idOptionTree]");
 
@@ -602,10 +596,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             }
 
             List<DbParameter> paramsList = new List<DbParameter>();
-            if (poco.GetIsValidFast(nameof(poco.idOptionTree)))
-            {
-                paramsList.Add(connection.CreateParameter("@idOptionTree", DbType.Int32, 4, 10, 0));
-            }
+            paramsList.Add(connection.CreateParameter("@idOptionTree", DbType.Int32, 4, 10, 0));
             if (poco.GetIsValidFast(nameof(poco.dcName)))
             {
                 paramsList.Add(connection.CreateParameter("@dcName", DbType.String, 50, 0, 0));
@@ -650,10 +641,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             {
                 paramsList.Add(connection.CreateParameter("@ResxNameImage", DbType.String, 255, 0, 0));
             }
-            if (poco.GetIsValidFast(nameof(poco.timestamp)))
-            {
-                paramsList.Add(connection.CreateParameter("@timestamp", DbType.Binary, 8, 0, 0));
-            }
+            paramsList.Add(connection.CreateParameter("@timestamp", DbType.Binary, 8, 0, 0));
 
             return connection.CreateCommand(commandText.ToString(), CommandType.Text, paramsList.ToArray());
         }
@@ -679,14 +667,17 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
         public IEnumerable<LegacyOptionTreePoco> InsertOrUpdatePreparedLegacyOptionTree(IDatabaseConnection connection, IEnumerable<LegacyOptionTreePoco> pocos)
         {
             IDatabaseCommand preparedCommand = null;
+            PocoBase preparedPoco = null;
             try
             {
                 foreach (var poco in pocos)
                 {
-                    if (preparedCommand == null)
+                    if (preparedCommand == null || !poco.HasSameValidProperties(preparedPoco))
                     {
+                        preparedCommand?.Dispose();
                         preparedCommand = CreateInsertOrUpdateCommand(connection, poco);
                         preparedCommand.Prepare();
+                        preparedPoco = poco;
                     }
 
                     if (poco.GetIsValidFast(nameof(poco.idOptionTree)))

@@ -115,7 +115,7 @@ namespace Daltetec.Framework.Server.Core.Infrastructure.DataAccess {
                         names.Add("@p" + parameters.Count);
                         parameters.Add(CreateParameter(connection, names.Last(), column, value));
                     }
-                    predicates.Add(string.Format("{0} IN ({1})", columnName, string.Join(", ", names)));
+                    predicates.Add(string.Format("{0} IN ({1})", columnName, string.Join(", ", names.DefaultIfEmpty("NULL"))));
                 } else {
                     predicates.Add(string.Format("{0} {1} {2}", columnName, _Operators[filterCondition.Operator], parameterName));
                     parameters.Add(CreateParameter(connection, parameterName, column, filterCondition.Value));

@@ -46,6 +46,7 @@ namespace Daltetec.Framework.Server.Core.Infrastructure.DataAccess {
             parameter.ParameterName = name;
             parameter.DbType = dbType;
             parameter.Direction = direction;
+            parameter.Value = DBNull.Value;
             return parameter;
         }
 
@@ -114,8 +115,11 @@ namespace Daltetec.Framework.Server.Core.Infrastructure.DataAccess {
         }
 
         public void Dispose() {
-            RollbackAllTransactions();
-            Connection.Dispose();
+            try {
+                RollbackAllTransactions();
+            } finally {
+                Connection.Dispose();
+            }
         }
 
         private DbCommand CreateDbCommand(string sql, CommandType commandType, DbParameter[] parameters) {

@@ -38,9 +38,11 @@ namespace Daltetec.Framework.Server.Core.Setting {
                     return;
                 if (value) {
                     OnCacheEnabling();
-                    _Cache = new Dictionary<Tuple<string, Guid?, Guid?>, SettingPoco>();
+                    lock (_CacheLock)
+                        _Cache = new Dictionary<Tuple<string, Guid?, Guid?>, SettingPoco>();
                 } else {
-                    _Cache = null;
+                    lock (_CacheLock)
+                        _Cache = null;
                     OnCacheDisabled();
                 }
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using Daltetec.Framework.Server.Core.Infrastructure.DataAccess;
@@ -28,6 +29,12 @@ namespace Daltetec.Framework.Shared.Core.BasicServices.Settings {
 
         public bool GetIsValidFast(string propertyName) {
             return _Values != null && _Values.ContainsKey(propertyName);
+        }
+
+        /// <summary>True when the other poco has the same properties set, so that a command shaped by one fits the other.</summary>
+        public bool HasSameValidProperties(PocoBase other) {
+            ICollection<string> mine = ValidProperties ?? new string[0], others = other?.ValidProperties ?? new string[0];
+            return other != null && mine.Count == others.Count && mine.All(others.Contains);
         }
 
         protected T Get<T>([CallerMemberName] string propertyName = null) {

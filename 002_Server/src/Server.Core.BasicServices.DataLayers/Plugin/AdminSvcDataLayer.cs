@@ -103,7 +103,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             return _ExceptionManager.Process(
             () =>
             {
-                var sql = @"select s.[host_name], s.[program_name], s.[host_process_id], db_name(sp.dbid) AS database_name
+                var sql = @"select s.[host_name], s.[program_name], s.[host_process_id], db_name(sp.dbid) AS database_name, s.[login_name]
                                 from [sys].[dm_exec_sessions] s inner join [sys].[sysprocesses] sp on s.session_id = sp.spid
                                where s.[session_id] > 50";
                 using (var connection = ServiceLocator.GetInstance<IDatabaseConnectionsManager>().CreateConnection())

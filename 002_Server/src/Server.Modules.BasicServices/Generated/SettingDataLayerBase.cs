@@ -43,15 +43,18 @@ public abstract partial class SettingDataLayerBase
 	public IEnumerable<LegacyOptionPoco> InsertOrUpdatePreparedLegacyOption(IDatabaseConnection connection, IEnumerable<LegacyOptionPoco> pocos)
 	{
 		IDatabaseCommand command = null;
+		PocoBase preparedPoco = null;
 
 		try
 		{
 			foreach (LegacyOptionPoco poco in pocos)
 			{
-				if (command == null)
+				if (command == null || !poco.HasSameValidProperties(preparedPoco))
 				{
+					command?.Dispose();
 					command = CreateInsertOrUpdateCommand(connection, poco);
 					command.Prepare();
+					preparedPoco = poco;
 				}
 
 				if (poco.GetIsValidFast("idOptions"))

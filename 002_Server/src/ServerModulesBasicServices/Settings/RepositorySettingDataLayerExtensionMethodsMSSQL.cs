@@ -22,12 +22,9 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             {
                     mergeCommandText.Append(@"MERGE [dbo].[tOptionCategories] ");
                 mergeCommandText.Append(@"USING (SELECT ");
-                if (poco.GetIsValidFast(@"idOptionCategories"))
-                {
-                    mergeCommandText.Append(needsComma ? ", " : @"");
-                    mergeCommandText.Append(@"@idOptionCategories AS [idOptionCategories]");
-                    needsComma = true;
-                }
+                mergeCommandText.Append(needsComma ? ", " : @"");
+                mergeCommandText.Append(@"@idOptionCategories AS [idOptionCategories]");
+                needsComma = true;
                 if (poco.GetIsValidFast(@"dcName"))
                 {
                     mergeCommandText.Append(needsComma ? ", " : @"");
@@ -198,10 +195,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                 mergeCommandText.Append(@"SELECT * FROM @tmpTab;");
             }
             
-            if (poco.GetIsValidFast(@"idOptionCategories"))
-            {
-                mergeCommandParameters.Add(connection.CreateParameter(@"@idOptionCategories", @System.Data.DbType.Int32, 4, 10, 0));
-            }
+            mergeCommandParameters.Add(connection.CreateParameter(@"@idOptionCategories", @System.Data.DbType.Int32, 4, 10, 0));
             if (poco.GetIsValidFast(@"dcName"))
             {
                 mergeCommandParameters.Add(connection.CreateParameter(@"@dcName", @System.Data.DbType.String, 50, 0, 0));
@@ -234,14 +228,17 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
         public IEnumerable<LegacyOptionCategoryPoco> InsertOrUpdatePreparedLegacyOptionCategory(IDatabaseConnection connection, IEnumerable<LegacyOptionCategoryPoco> pocos)
         {
             IDatabaseCommand preparedCommand = null;
+            PocoBase preparedPoco = null;
             try
             {
                 foreach (LegacyOptionCategoryPoco poco in pocos)
                 {
-                    if (preparedCommand == null)
+                    if (preparedCommand == null || !poco.HasSameValidProperties(preparedPoco))
                     {
+                        preparedCommand?.Dispose();
                         preparedCommand = CreateInsertOrUpdateCommand(connection, poco);
                         preparedCommand.Prepare();
+                        preparedPoco = poco;
                     }
 
                     if (poco.GetIsValidFast(@"idOptionCategories"))

@@ -36,12 +36,9 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
       {
         stringBuilder.Append(@"MERGE [dbo].[tUserSettings] ");
         stringBuilder.Append(@"USING (SELECT "); //"SELECT @PK1 as PK1, @PK2 as PK2, ..., @Timestamp" AS Source
-        if (poco.GetIsValidFast("IDUserSettings"))
-        {
-          stringBuilder.Append(needsColumnby ? ", " : "");
-          stringBuilder.Append(@"@IDUserSettings AS [IDUserSettings]");
-          needsColumnby = true;
-        }
+        stringBuilder.Append(needsColumnby ? ", " : "");
+        stringBuilder.Append(@"@IDUserSettings AS [IDUserSettings]");
+        needsColumnby = true;
         if (poco.GetIsValidFast("flMitarbeiter"))
         {
           stringBuilder.Append(needsColumnby ? ", " : "");
@@ -84,12 +81,9 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
           stringBuilder.Append(@"@dlTyp AS [dlTyp]");
           needsColumnby = true;
         }
-        if (poco.GetIsValidFast("Timestamp"))
-        {
-          stringBuilder.Append(needsColumnby ? ", " : "");
-          stringBuilder.Append(@"@Timestamp AS [Timestamp]");
-          needsColumnby = true;
-        }
+        stringBuilder.Append(needsColumnby ? ", " : "");
+        stringBuilder.Append(@"@Timestamp AS [Timestamp]");
+        needsColumnby = true;
         stringBuilder.Append(@") [source] "); //"(SELECT PK1, PK2, ..., @Timestamp)"
 
         stringBuilder.Append(" ON [dbo].[tUserSettings].[IDUserSettings] = [source].[IDUserSettings]");
@@ -418,10 +412,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
       #endregion
 
       List<DbParameter> parameterList = new List<DbParameter>();
-      if (poco.GetIsValidFast("IDUserSettings"))
-      {
-        parameterList.Add(connection.CreateParameter("@IDUserSettings", DbType.Int32, 4, 10, 0));
-      }
+      parameterList.Add(connection.CreateParameter("@IDUserSettings", DbType.Int32, 4, 10, 0));
       if (poco.GetIsValidFast("flMitarbeiter"))
       {
         parameterList.Add(connection.CreateParameter("@flMitarbeiter", DbType.Int32, 4, 10, 0));
@@ -450,10 +441,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
       {
         parameterList.Add(connection.CreateParameter("@dlTyp", DbType.Int32, 4, 10, 0));
       }
-      if (poco.GetIsValidFast("Timestamp"))
-      {
-        parameterList.Add(connection.CreateParameter("@Timestamp", DbType.Binary, 8, 0, 0));
-      }
+      parameterList.Add(connection.CreateParameter("@Timestamp", DbType.Binary, 8, 0, 0));
       return connection.CreateCommand(stringBuilder.ToString(), CommandType.Text, parameterList.ToArray());
     }
 
@@ -484,14 +472,17 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
     public IEnumerable<LegacyUserSettingPoco> InsertOrUpdatePreparedLegacyUserSetting(IDatabaseConnection connection, IEnumerable<LegacyUserSettingPoco> pocos)
     {
       IDatabaseCommand preparedCommand = null;
+      PocoBase preparedPoco = null;
       try
       {
         foreach (LegacyUserSettingPoco poco in pocos)
         {
-          if (preparedCommand == null)
+          if (preparedCommand == null || !poco.HasSameValidProperties(preparedPoco))
           {
+            preparedCommand?.Dispose();
             preparedCommand = CreateInsertOrUpdateCommand(connection, poco);
             preparedCommand.Prepare();
+            preparedPoco = poco;
           }
           if (poco.GetIsValidFast("IDUserSettings"))
           {

@@ -121,12 +121,9 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 	                sb.Append($"@CustomValidationFunc AS [CustomValidationFunc]");
 	                required = true;
 	            }
-	            if(poco.GetIsValidFast(nameof(poco.RowVersion)))
-	            {
-	                sb.Append(required ? ", " : "");
-	                sb.Append($"@RowVersion AS [RowVersion]");
-	                required = true;
-	            }
+	            sb.Append(required ? ", " : "");
+	            sb.Append($"@RowVersion AS [RowVersion]");
+	            required = true;
 	            sb.Append($") [source] ");
 	            sb.Append($" ON [dbo].[SYSt_SettingDefinition].[SYSt_SettingDefinition_Id] = [source].[SYSt_SettingDefinition_Id]");
 	            sb.Append($" WHEN MATCHED AND [dbo].[SYSt_SettingDefinition].[RowVersion] <= source.[RowVersion]");
@@ -778,15 +775,12 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                 	0,
                 	0));
             }
-            if(poco.GetIsValidFast(nameof(poco.RowVersion)))
-            {
-                parameters.Add(connection.CreateParameter(
-                	"@RowVersion",
-                	DbType.Binary,
-                	8,
-                	0,
-                	0));
-            }
+            parameters.Add(connection.CreateParameter(
+            	"@RowVersion",
+            	DbType.Binary,
+            	8,
+            	0,
+            	0));
             return connection.CreateCommand(sb.ToString(),
             	CommandType.Text,
                 parameters.ToArray());

@@ -37,12 +37,9 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             {
                 sqlBuilder.Append("MERGE [dbo].[tOptionLookups] ");
                 sqlBuilder.Append("USING (SELECT ");
-                if (poco.GetIsValidFast("idOptionLookups"))
-                {
-                    sqlBuilder.Append(firstField ? ", " : "");
-                    sqlBuilder.Append("@idOptionLookups AS [idOptionLookups]");
-                    firstField = true;
-                }
+                sqlBuilder.Append(firstField ? ", " : "");
+                sqlBuilder.Append("@idOptionLookups AS [idOptionLookups]");
+                firstField = true;
                 if (poco.GetIsValidFast("flOption"))
                 {
                     sqlBuilder.Append(firstField ? ", " : "");
@@ -258,10 +255,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                 sqlBuilder.Append("SELECT * FROM @tmpTab;");
             }
             List<DbParameter> parameters = new List<DbParameter>();
-            if (poco.GetIsValidFast("idOptionLookups"))
-            {
-                parameters.Add(connection.CreateParameter("@idOptionLookups", System.Data.DbType.Int32, 4, 10, 0));
-            }
+            parameters.Add(connection.CreateParameter("@idOptionLookups", System.Data.DbType.Int32, 4, 10, 0));
             if (poco.GetIsValidFast("flOption"))
             {
                 parameters.Add(connection.CreateParameter("@flOption", System.Data.DbType.Int32, 4, 10, 0));
@@ -323,14 +317,17 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 		public IEnumerable<LegacyOptionLookupPoco> InsertOrUpdatePreparedLegacyOptionLookup(IDatabaseConnection connection, IEnumerable<LegacyOptionLookupPoco> pocos)
         {
             IDatabaseCommand preparedCommand = null;
+            PocoBase preparedPoco = null;
             try
             {
                 foreach (LegacyOptionLookupPoco poco in pocos)
                 {
-                    if (preparedCommand == null)
+                    if (preparedCommand == null || !poco.HasSameValidProperties(preparedPoco))
                     {
+                        preparedCommand?.Dispose();
                         preparedCommand = CreateInsertOrUpdateCommand(connection, poco);
                         preparedCommand.Prepare();
+                        preparedPoco = poco;
                     }
                     if (poco.GetIsValidFast("idOptionLookups"))
                     {

@@ -74,12 +74,9 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                     sqlBuilder.Append("@Company_Id AS [Company_Id]");
                     needDelimiterInside = true;
                 }
-                if (poco.GetIsValidFast(SettingPoco.RowVersionPropertyName))
-                {
-                    sqlBuilder.Append(needDelimiterInside ? ", " : "");
-                    sqlBuilder.Append("@RowVersion AS [RowVersion]");
-                    needDelimiterInside = true;
-                }
+                sqlBuilder.Append(needDelimiterInside ? ", " : "");
+                sqlBuilder.Append("@RowVersion AS [RowVersion]");
+                needDelimiterInside = true;
                 sqlBuilder.Append(") [source] ");
                 sqlBuilder.Append(" ON [dbo].[SYSt_Setting].[SYSt_Setting_Id] = [source].[SYSt_Setting_Id]");
                 sqlBuilder.Append(" WHEN MATCHED AND [dbo].[SYSt_Setting].[RowVersion] <= source.[RowVersion]");
@@ -408,10 +405,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             {
                 parameters.Add(connection.CreateParameter("@Company_Id", System.Data.DbType.Guid, 16, (byte)0, (byte)0));
             }
-            if (poco.GetIsValidFast(SettingPoco.RowVersionPropertyName))
-            {
-                parameters.Add(connection.CreateParameter("@RowVersion", System.Data.DbType.Binary, 8, (byte)0, (byte)0));
-            }
+            parameters.Add(connection.CreateParameter("@RowVersion", System.Data.DbType.Binary, 8, (byte)0, (byte)0));
             return connection.CreateCommand(sqlBuilder.ToString(), System.Data.CommandType.Text, parameters.ToArray());
         }
 
@@ -438,15 +432,18 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
         public IEnumerable<SettingPoco> InsertOrUpdatePreparedSetting(IDatabaseConnection connection, IEnumerable<SettingPoco> pocos)
         {
             IDatabaseCommand preparedCommand = null;
+            PocoBase preparedPoco = null;
 
             try
             {
                 foreach (var poco in pocos)
                 {
-                    if( null == preparedCommand)
+                    if( null == preparedCommand || !poco.HasSameValidProperties(preparedPoco))
                     {
+                        preparedCommand?.Dispose();
                         preparedCommand = CreateInsertOrUpdateCommand(connection, poco);
                         preparedCommand.Prepare();
+                        preparedPoco = poco;
                     }
 
                     if (poco.GetIsValidFast(SettingPoco.SYSt_Setting_IdPropertyName))

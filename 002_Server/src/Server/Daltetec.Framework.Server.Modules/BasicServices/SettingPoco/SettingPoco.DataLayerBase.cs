@@ -233,7 +233,6 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             bool hasId = poco.GetIsValidFast("SYSt_HelpTopic_Id");
             bool hasHelpUri = poco.GetIsValidFast("HelpUri");
             bool hasHelpTopicName = poco.GetIsValidFast("HelpTopicName");
-            bool hasRowVersion = poco.GetIsValidFast("RowVersion");
 
             StringBuilder sql = new StringBuilder();
             bool separatorNeeded = false;
@@ -252,7 +251,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                 AppendHelpTopicFragment(sql, ref separatorNeeded, hasId, "@SYSt_HelpTopic_Id AS [SYSt_HelpTopic_Id]");
                 AppendHelpTopicFragment(sql, ref separatorNeeded, hasHelpUri, "@HelpUri AS [HelpUri]");
                 AppendHelpTopicFragment(sql, ref separatorNeeded, hasHelpTopicName, "@HelpTopicName AS [HelpTopicName]");
-                AppendHelpTopicFragment(sql, ref separatorNeeded, hasRowVersion, "@RowVersion AS [RowVersion]");
+                AppendHelpTopicFragment(sql, ref separatorNeeded, true, "@RowVersion AS [RowVersion]");
                 sql.Append(") [source] ");
                 sql.Append(" ON [dbo].[SYSt_HelpTopic].[SYSt_HelpTopic_Id] = [source].[SYSt_HelpTopic_Id]");
                 sql.Append(" WHEN MATCHED AND [dbo].[SYSt_HelpTopic].[RowVersion] <= source.[RowVersion]");
@@ -329,10 +328,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             {
                 parameters.Add(connection.CreateParameter("@HelpTopicName", DbType.String, 255, 0, 0));
             }
-            if (hasRowVersion)
-            {
-                parameters.Add(connection.CreateParameter("@RowVersion", DbType.Binary, 8, 0, 0));
-            }
+            parameters.Add(connection.CreateParameter("@RowVersion", DbType.Binary, 8, 0, 0));
 
             return connection.CreateCommand(sql.ToString(), CommandType.Text, parameters.ToArray());
         }
@@ -358,14 +354,17 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
         public IEnumerable<HelpTopicPoco> InsertOrUpdatePreparedHelpTopic(IDatabaseConnection connection, IEnumerable<HelpTopicPoco> pocos)
         {
             IDatabaseCommand preparedCommand = null;
+            PocoBase preparedPoco = null;
             try
             {
                 foreach (HelpTopicPoco poco in pocos)
                 {
-                    if (preparedCommand == null)
+                    if (preparedCommand == null || !poco.HasSameValidProperties(preparedPoco))
                     {
+                        preparedCommand?.Dispose();
                         preparedCommand = CreateInsertOrUpdateCommand(connection, poco);
                         preparedCommand.Prepare();
+                        preparedPoco = poco;
                     }
 
                     if (poco.GetIsValidFast("SYSt_HelpTopic_Id"))

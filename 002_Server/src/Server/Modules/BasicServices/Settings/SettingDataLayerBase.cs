@@ -99,7 +99,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                 if (poco.GetIsValidFast("DisplayNameKey")) { sqlSb.Append(dirtyFlag ? ", " : ""); sqlSb.Append("@DisplayNameKey AS [DisplayNameKey]"); dirtyFlag = true; }
                 if (poco.GetIsValidFast("DisplayNameBaseKey")) { sqlSb.Append(dirtyFlag ? ", " : ""); sqlSb.Append("@DisplayNameBaseKey AS [DisplayNameBaseKey]"); dirtyFlag = true; }
                 if (poco.GetIsValidFast("SortId")) { sqlSb.Append(dirtyFlag ? ", " : ""); sqlSb.Append("@SortId AS [SortId]"); dirtyFlag = true; }
-                if (poco.GetIsValidFast("RowVersion")) { sqlSb.Append(dirtyFlag ? ", " : ""); sqlSb.Append("@RowVersion AS [RowVersion]"); dirtyFlag = true; }
+                sqlSb.Append(dirtyFlag ? ", " : ""); sqlSb.Append("@RowVersion AS [RowVersion]"); dirtyFlag = true;
                 if (poco.GetIsValidFast("SYSt_SettingPage_Id")) { sqlSb.Append(dirtyFlag ? ", " : ""); sqlSb.Append("@SYSt_SettingPage_Id AS [SYSt_SettingPage_Id]"); dirtyFlag = true; }
                 sqlSb.Append(") [source] ");
                 sqlSb.Append(" ON [dbo].[SYSt_SettingCategory].[SYSt_SettingCategory_Id] = [source].[SYSt_SettingCategory_Id]");
@@ -187,7 +187,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             if (poco.GetIsValidFast("DisplayNameKey")) { parameters.Add(connection.CreateParameter("@DisplayNameKey", DbType.String, 255, 0, 0)); }
             if (poco.GetIsValidFast("DisplayNameBaseKey")) { parameters.Add(connection.CreateParameter("@DisplayNameBaseKey", DbType.String, 255, 0, 0)); }
             if (poco.GetIsValidFast("SortId")) { parameters.Add(connection.CreateParameter("@SortId", DbType.Int32, 4, 10, 0)); }
-            if (poco.GetIsValidFast("RowVersion")) { parameters.Add(connection.CreateParameter("@RowVersion", DbType.Binary, 8, 0, 0)); }
+            parameters.Add(connection.CreateParameter("@RowVersion", DbType.Binary, 8, 0, 0));
             if (poco.GetIsValidFast("SYSt_SettingPage_Id")) { parameters.Add(connection.CreateParameter("@SYSt_SettingPage_Id", DbType.Guid, 16, 0, 0)); }
 
             return connection.CreateCommand(sqlSb.ToString(), CommandType.Text, parameters.ToArray());
@@ -226,14 +226,17 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
         public IEnumerable<SettingCategoryPoco> InsertOrUpdatePreparedSettingCategory(IDatabaseConnection connection, IEnumerable<SettingCategoryPoco> pocos)
         {
             IDatabaseCommand preparedCommand = null;
+            PocoBase preparedPoco = null;
             try
             {
                 foreach (var poco in pocos)
                 {
-                    if (preparedCommand == null)
+                    if (preparedCommand == null || !poco.HasSameValidProperties(preparedPoco))
                     {
+                        preparedCommand?.Dispose();
                         preparedCommand = CreateInsertOrUpdateCommand(connection, poco);
                         preparedCommand.Prepare();
+                        preparedPoco = poco;
                     }
                     if (poco.GetIsValidFast("SYSt_SettingCategory_Id")) { preparedCommand["@SYSt_SettingCategory_Id"] = poco.SYSt_SettingCategory_Id == System.Guid.Empty ? System.Guid.NewGuid() : poco.SYSt_SettingCategory_Id; }
                     if (poco.GetIsValidFast("DisplayNameKey")) { preparedCommand["@DisplayNameKey"] = poco.DisplayNameKey; }

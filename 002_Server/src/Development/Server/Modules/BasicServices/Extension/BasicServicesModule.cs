@@ -154,6 +154,8 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
       List<ConfigurationPoco> transactionDataConfigurations = new List<ConfigurationPoco>();
       Configuration config = ConfigurationHelper.GetConfiguration();
       TransactionDataConfigurationSection tdsSection = config.GetSection("transactionDataConfiguration") as TransactionDataConfigurationSection;
+      if (tdsSection == null)
+        return transactionDataConfigurations;
 
       List<ConfigurationPropertyPoco> transactionDataConfigProperties = new List<ConfigurationPropertyPoco>();
 
@@ -161,7 +163,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 
       foreach (var property in properties)
       {
-        transactionDataConfigProperties.Add(new ConfigurationPropertyPoco { ConfigurationPropertyName = property.Item1, ConfigurationPropertyValue = property.Item2.ToString() });
+        transactionDataConfigProperties.Add(new ConfigurationPropertyPoco { ConfigurationPropertyName = property.Item1, ConfigurationPropertyValue = property.Item2 != null ? property.Item2.ToString() : null });
       }
       transactionDataConfigurations.Add(new ConfigurationPoco
       {
@@ -177,6 +179,11 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
     {
       Configuration config = ConfigurationHelper.GetConfiguration();
       TransactionDataConfigurationSection tdsSection = config.GetSection("transactionDataConfiguration") as TransactionDataConfigurationSection;
+      if (tdsSection == null)
+      {
+        tdsSection = new TransactionDataConfigurationSection();
+        config.Sections.Add("transactionDataConfiguration", tdsSection);
+      }
 
       // set all properties
       foreach (ConfigurationPropertyPoco property in properties)

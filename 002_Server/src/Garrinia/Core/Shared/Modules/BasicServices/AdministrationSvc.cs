@@ -214,6 +214,8 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                     canEnter = true;
                     break;
                 case ServerOperationMode.Running:
+                case ServerOperationMode.AdministrationMode:
+                case ServerOperationMode.AdministratorOnlineMode:
                     canEnter = true;
                     break;
                 default:
@@ -408,6 +410,10 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
         public void QueueDatabaseTask(
             Guid legitimation, string messageResourceKey, int taskId, int taskOrderId, List<String> parameter)
         {
+            if (legitimation == Guid.Empty || legitimation != _Legitimation)
+            {
+                throw new ErrorInfo("InvalidLegitimation", "Daltetec.Framework.Client.Core.Infrastructure.ConfigurationResources").CreateFaultException();
+            }
             _ExternalTasks.Add(taskOrderId, Tuple.Create<int, string, List<string>>(taskId, messageResourceKey, parameter));
         }
 
@@ -427,6 +433,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             result.WrappedResult = result.Target.BeginInvoke(
                 (ar) =>
                 {
+                    result.WrappedResult = ar;
                     if (callback != null)
                     {
                         callback(result);
@@ -452,6 +459,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             result.WrappedResult = result.Target.BeginInvoke(
                 (ar) =>
                 {
+                    result.WrappedResult = ar;
                     if (callback != null)
                     {
                         callback(result);
@@ -477,6 +485,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             result.WrappedResult = result.Target.BeginInvoke(global,
                 (ar) =>
                 {
+                    result.WrappedResult = ar;
                     if (callback != null)
                     {
                         callback(result);
@@ -502,6 +511,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             result.WrappedResult = result.Target.BeginInvoke(legitimation,
                 (ar) =>
                 {
+                    result.WrappedResult = ar;
                     if (callback != null)
                     {
                         callback(result);
@@ -527,6 +537,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             result.WrappedResult = result.Target.BeginInvoke(legitimation, seconds,
                 (ar) =>
                 {
+                    result.WrappedResult = ar;
                     if (callback != null)
                     {
                         callback(result);
@@ -552,6 +563,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             result.WrappedResult = result.Target.BeginInvoke(configurationSection,
                 (ar) =>
                 {
+                    result.WrappedResult = ar;
                     if (callback != null)
                     {
                         callback(result);
@@ -577,6 +589,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             result.WrappedResult = result.Target.BeginInvoke(legitimation, properties,
                 (ar) =>
                 {
+                    result.WrappedResult = ar;
                     if (callback != null)
                     {
                         callback(result);
@@ -602,6 +615,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             result.WrappedResult = result.Target.BeginInvoke(global,
                 (ar) =>
                 {
+                    result.WrappedResult = ar;
                     if (callback != null)
                     {
                         callback(result);
@@ -627,6 +641,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             result.WrappedResult = result.Target.BeginInvoke(
                 (ar) =>
                 {
+                    result.WrappedResult = ar;
                     if (callback != null)
                     {
                         callback(result);
@@ -653,6 +668,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                 legitimation, messageResourceKey, taskId, taskOrderId, parameter,
                 (ar) =>
                 {
+                    result.WrappedResult = ar;
                     if (callback != null)
                     {
                         callback(result);

@@ -98,12 +98,9 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 					validPropertyFound = true;
 				}
 			
-				if (poco.GetIsValidFast("RowVersion")) 
-				{
-					sb.Append(validPropertyFound ? ", " : "");
-					sb.Append("@RowVersion AS [RowVersion]");
-					validPropertyFound = true;
-				}
+				sb.Append(validPropertyFound ? ", " : "");
+				sb.Append("@RowVersion AS [RowVersion]");
+				validPropertyFound = true;
 			
 				sb.Append(") [source] ");
 				sb.Append(" ON [dbo].[SYSt_SettingDropDownValue].[SYSt_SettingDropDownValue_Id] = [source].[SYSt_SettingDropDownValue_Id]");
@@ -457,8 +454,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 			if (poco.GetIsValidFast("SortId")) 
 				parameters.Add(connection.CreateParameter("@SortId", System.Data.DbType.Int32, 4, 10, 0));
 							
-			if (poco.GetIsValidFast("RowVersion")) 
-				parameters.Add(connection.CreateParameter("@RowVersion", System.Data.DbType.Binary, 8, 0, 0));
+			parameters.Add(connection.CreateParameter("@RowVersion", System.Data.DbType.Binary, 8, 0, 0));
 			
 			return connection.CreateCommand(sb.ToString(), System.Data.CommandType.Text, parameters.ToArray());
 		}
@@ -485,15 +481,18 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 		public IEnumerable<SharedF.BasicServices.Settings.SettingDropDownValuePoco> InsertOrUpdatePreparedSettingDropDownValue(DaltetecServerInfraDataAccess.IDatabaseConnection connection, IEnumerable<SharedF.BasicServices.Settings.SettingDropDownValuePoco> pocos)
 		{
 			DaltetecServerInfraDataAccess.IDatabaseCommand preparedCommand = null;
+			PocoBase preparedPoco = null;
 			
 			try
 			{
 				foreach (var poco in pocos)
 				{
-					if (preparedCommand == null)
+					if (preparedCommand == null || !poco.HasSameValidProperties(preparedPoco))
 					{
+						preparedCommand?.Dispose();
 						preparedCommand = CreateInsertOrUpdateCommand(connection, poco);
 						preparedCommand.Prepare();
+						preparedPoco = poco;
 					}
 	
 					if (poco.GetIsValidFast("SYSt_SettingDropDownValue_Id")) 

@@ -23,15 +23,18 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
         public IEnumerable<SettingDefinitionPoco> InsertOrUpdatePreparedSettingDefinition(IDatabaseConnection connection, IEnumerable<SettingDefinitionPoco> pocos)
         {
             IDatabaseCommand preparedCommand = null;
+            PocoBase preparedPoco = null;
             try
             {
                 foreach (var poco in pocos)
                 {
-                    //create prepared command once
-                    if (preparedCommand == null)
+                    //create prepared command for the first poco and again when the valid properties change
+                    if (preparedCommand == null || !poco.HasSameValidProperties(preparedPoco))
                     {
+                        preparedCommand?.Dispose();
                         preparedCommand = CreateInsertOrUpdateCommand(connection, poco);
                         preparedCommand.Prepare();
+                        preparedPoco = poco;
                     }
                     //only set the values in the command that are valid properties of the supplied poco
                     if (poco.GetIsValidFast("SYSt_SettingDefinition_Id"))
