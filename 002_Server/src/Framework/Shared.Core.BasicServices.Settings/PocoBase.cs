@@ -33,8 +33,10 @@ namespace Daltetec.Framework.Shared.Core.BasicServices.Settings {
 
         /// <summary>True when the other poco has the same properties set, so that a command shaped by one fits the other.</summary>
         public bool HasSameValidProperties(PocoBase other) {
-            ICollection<string> mine = ValidProperties ?? new string[0], others = other?.ValidProperties ?? new string[0];
-            return other != null && mine.Count == others.Count && mine.All(others.Contains);
+            if (other == null)
+                return false;
+            ICollection<string> mine = ValidProperties ?? new string[0], others = other.ValidProperties ?? new string[0];
+            return mine.Count == others.Count && mine.All(others.Contains);
         }
 
         protected T Get<T>([CallerMemberName] string propertyName = null) {
