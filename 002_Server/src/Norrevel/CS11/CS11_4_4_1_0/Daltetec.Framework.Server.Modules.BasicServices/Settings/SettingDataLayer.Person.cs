@@ -1,3 +1,0 @@
-namespace Daltetec.Framework.Server.Modules.BasicServices
-{
-}
