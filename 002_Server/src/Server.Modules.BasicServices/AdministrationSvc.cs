@@ -75,7 +75,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 
             LoggingHelper.Write(TraceEventType.Verbose, "START IntegrityCheck");
             var eventArgs = new PerformIntegrityCheckEventArgs();
-            var previousDatabaseVersion = _OperationMode;
+            var previousOperationMode = _OperationMode;
             _IntegrityCheckInProgress = true;
             if (ServerConfigured())
             {
@@ -162,7 +162,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                 _OperationMode = ServerOperationMode.ServerNotConfigured;
                 LoggingHelper.Write(TraceEventType.Warning, "ApplikationServer not configured");
             }
-            if (previousDatabaseVersion != _OperationMode)
+            if (previousOperationMode != _OperationMode)
             {
                 PublishOperationMode();
             }
@@ -240,7 +240,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                 return _Legitimation;
             }
             _Legitimation = Guid.NewGuid();
-            var previousDatabaseVersion = _OperationMode;
+            var previousOperationMode = _OperationMode;
             if (global)
             {
                 _OperationMode = ServerOperationMode.AdministratorOnlineMode;
@@ -250,7 +250,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                 _OperationMode = ServerOperationMode.AdministrationMode;
             }
             _PendingChanges = new List<ConfigurationPoco>();
-            if (previousDatabaseVersion != ServerOperationMode.ServerNotConfigured)
+            if (previousOperationMode != ServerOperationMode.ServerNotConfigured)
             {
                 PublishOperationMode();
             }
@@ -1075,10 +1075,10 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 
             if (result)
             {
-                var lastDatastoresConfiguration = _ExceptionManager.Process(() => ReadConfiguration("transactionDataConfiguration"), null);
-                if (lastDatastoresConfiguration != null && lastDatastoresConfiguration.Count > 0)
+                var transactionDataConfiguration = _ExceptionManager.Process(() => ReadConfiguration("transactionDataConfiguration"), null);
+                if (transactionDataConfiguration != null && transactionDataConfiguration.Count > 0)
                 {
-                    var tdDataSource = _ExceptionManager.Process(() => lastDatastoresConfiguration.
+                    var tdDataSource = _ExceptionManager.Process(() => transactionDataConfiguration.
                         FirstOrDefault(s => s.ConfigurationSection == "transactionDataConfiguration").ConfigurationProperties.
                         Where(p => p.ConfigurationPropertyName.ToUpper() == "dataSource".ToUpper() &&
                                    p.ConfigurationPropertyValue.Length > 0).FirstOrDefault(),
