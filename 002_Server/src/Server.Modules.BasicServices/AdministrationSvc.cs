@@ -353,7 +353,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             LoggingHelper.Write(TraceEventType.Verbose, "Apply changes in {0} seconds", seconds.ToString());
             _ApplyChangesTimer = new Timer(OnApplyChangesElapsed, channel, Timeout.Infinite, Timeout.Infinite);
             _ApplyChangesTimer.Change(TimeSpan.FromSeconds(seconds),
-                                           TimeSpan.FromMilliseconds(-1));
+                                           Timeout.InfiniteTimeSpan);
         }
 
         public List<ConfigurationPoco> ReadConfiguration(string configurationSection)
@@ -839,7 +839,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                                         taskMessageResourceBaseKey,
                                         taskMessageResourceKey,
                                         messageParameter,
-                                        (int)(taskPercentComplete),
+                                        taskPercentComplete,
                                         detailMessageResourceKey,
                                         detailPercentComplete,
                                         null);
