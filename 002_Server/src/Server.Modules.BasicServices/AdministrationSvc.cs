@@ -151,7 +151,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                     if (!_CmcInitialized && _OperationMode == ServerOperationMode.Running &&
                         ServiceLocator.IsRegistered<IAccessControlCmc>())
                     {
-                        var accessControlCmc = ServiceLocator.GetInstance<IAccessControlCmc>();
+                        ServiceLocator.GetInstance<IAccessControlCmc>();
                         _CmcInitialized = true;
 
                     }
@@ -1007,8 +1007,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
         private TLookUpPoco GettLookUpDatabaseEntry()
         {
             var tLookupDalc = ServiceLocator.GetInstance<AdminSvcDataLayer>();
-            var tLookUpDatabaseEntry = tLookupDalc.GetAllTLookup(_DatabaseVersionKey).FirstOrDefault();
-            return tLookUpDatabaseEntry;
+            return tLookupDalc.GetAllTLookup(_DatabaseVersionKey).FirstOrDefault();
         }
 
         private bool ServerConfigured()
@@ -1136,7 +1135,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                     var db = ServiceLocator.GetInstance<IDatabaseConnectionsManager>();
                     using (var conn = db.CreateConnection())
                     {
-                        var version = conn.GetDatabaseVersion();
+                        conn.GetDatabaseVersion();
                     }
                 }
                 catch (Exception ex)
