@@ -171,17 +171,17 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 
                         if (changeInfo.Ids[1].HasValue)
                         {
-                            poco.SYSt_Principal_Id = new Guid?(changeInfo.Ids[1].Id);
+                            poco.SYSt_Principal_Id = changeInfo.Ids[1].Id;
                         }
 
                         if (changeInfo.Ids[2].HasValue)
                         {
-                            poco.Company_Id = new Guid?(changeInfo.Ids[2].Id);
+                            poco.Company_Id = changeInfo.Ids[2].Id;
                         }
 
                         if (changeInfo.Ids[3].HasValue)
                         {
-                            poco.SYSt_SettingDefinition_Id = new Guid?(changeInfo.Ids[3].Id);
+                            poco.SYSt_SettingDefinition_Id = changeInfo.Ids[3].Id;
                         }
 
                         _SettingDataLayer.DeletePreparedSetting(connection, poco.AsEnumerable());
