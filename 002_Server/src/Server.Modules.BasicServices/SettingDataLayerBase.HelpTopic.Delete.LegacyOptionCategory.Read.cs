@@ -54,7 +54,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                 idOptionCategories = dbDataReader.GetInt32("idOptionCategories"),
                 dcName = dbDataReader.GetString("dcName"),
                 dcDescription = dbDataReader.GetString("dcDescription"),
-                dbIsCollapsed = (Int16)dbDataReader.GetInt16("dbIsCollapsed"),
+                dbIsCollapsed = dbDataReader.GetInt16("dbIsCollapsed"),
             };
         }
 
@@ -70,7 +70,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                 if(template.GetIsValidFast("dcDescription"))
                 poco.dcDescription = dbDataReader.GetString("dcDescription");
                 if(template.GetIsValidFast("dbIsCollapsed"))
-                poco.dbIsCollapsed = (Int16)dbDataReader.GetInt16("dbIsCollapsed");
+                poco.dbIsCollapsed = dbDataReader.GetInt16("dbIsCollapsed");
                 return poco;
             }
             return CreateNewtOptionCategoriesPoco(dbDataReader);

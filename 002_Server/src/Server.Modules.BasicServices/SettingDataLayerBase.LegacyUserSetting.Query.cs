@@ -64,7 +64,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                     , template);
 
                 return result;
-            }, (System.IO.Stream)null);
+            }, null);
         }
 
         #endregion //tUserSettings
@@ -146,7 +146,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                                 , extendedDataContext);
 
                 return result;
-            }, (System.IO.Stream)null);
+            }, null);
         }
 
         #region IEntityDataLayer
@@ -218,7 +218,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                                 , extendedDataContext);
 
                 return result;
-            }, (System.IO.Stream)null);
+            }, null);
         }
 
         #endregion //IEntityDataLayer
@@ -313,7 +313,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                                 , extendedDataContext);
 
                 return result;
-            }, (System.IO.Stream)null);
+            }, null);
         }
 
         #endregion //GetAllLegacyUserSettingByKeyAndPrincipal

@@ -53,8 +53,8 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 				string orderBy = GetSYSt_SettingOrderBy("");
 				string sql = $"SELECT COUNT_BIG(*) FROM {SYSt_SettingTableName}{""}{permissionSqlCondition}; SELECT {SYSt_SettingDefaulSqlColums} FROM {SYSt_SettingTableName}{SYSt_SettingJoin}{""}{permissionSqlCondition}{(String.IsNullOrEmpty(orderBy) ? "" : " ORDER BY ")}{orderBy} OPTION (FAST 100)";
 
-				System.IO.Stream asyncStreamResult = ServiceLocator.GetInstance<AsyncSerializePocoStream>();
-                ((AsyncSerializePocoStream)asyncStreamResult).Initialize(
+				var asyncStreamResult = ServiceLocator.GetInstance<AsyncSerializePocoStream>();
+                asyncStreamResult.Initialize(
                     sql: sql, 
                     commandType: CommandType.Text, 
                     commandBehavior: CommandBehavior.Default, 
@@ -105,8 +105,8 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 				string orderBy = GetSYSt_SettingOrderBy("");
 				string sql = $"SELECT COUNT_BIG(*) FROM {SYSt_SettingTableName}{" WHERE "}{"[dbo].[SYSt_Setting].[IsDefault] = @IsDefault"}{permissionSqlCondition}; SELECT {SYSt_SettingDefaulSqlColums} FROM {SYSt_SettingTableName}{SYSt_SettingJoin}{" WHERE "}{"[dbo].[SYSt_Setting].[IsDefault] = @IsDefault"}{permissionSqlCondition}{(String.IsNullOrEmpty(orderBy) ? "" : " ORDER BY ")}{orderBy} OPTION (FAST 100)";
 
-				System.IO.Stream asyncStreamResult = ServiceLocator.GetInstance<AsyncSerializePocoStream>();
-                ((AsyncSerializePocoStream)asyncStreamResult).Initialize(
+				var asyncStreamResult = ServiceLocator.GetInstance<AsyncSerializePocoStream>();
+                asyncStreamResult.Initialize(
                     sql: sql, 
                     commandType: CommandType.Text, 
                     commandBehavior: CommandBehavior.Default, 
@@ -163,8 +163,8 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 				string orderBy = GetSYSt_SettingOrderBy("");
 				string sql = $"SELECT COUNT_BIG(*) FROM {SYSt_SettingTableName}{" WHERE "}{"[dbo].[SYSt_Setting].[IsDefault] = @IsDefault AND " + "((@IsNull_SYSt_SettingDefinition_Id = 1 AND [dbo].[SYSt_Setting].[SYSt_SettingDefinition_Id] IS NULL) OR ([dbo].[SYSt_Setting].[SYSt_SettingDefinition_Id] = @SYSt_SettingDefinition_Id))"}{permissionSqlCondition}; SELECT {SYSt_SettingDefaulSqlColums} FROM {SYSt_SettingTableName}{SYSt_SettingJoin}{" WHERE "}{"[dbo].[SYSt_Setting].[IsDefault] = @IsDefault AND " + "((@IsNull_SYSt_SettingDefinition_Id = 1 AND [dbo].[SYSt_Setting].[SYSt_SettingDefinition_Id] IS NULL) OR ([dbo].[SYSt_Setting].[SYSt_SettingDefinition_Id] = @SYSt_SettingDefinition_Id))"}{permissionSqlCondition}{(String.IsNullOrEmpty(orderBy) ? "" : " ORDER BY ")}{orderBy} OPTION (FAST 100)";
 
-				System.IO.Stream asyncStreamResult = ServiceLocator.GetInstance<AsyncSerializePocoStream>();
-                ((AsyncSerializePocoStream)asyncStreamResult).Initialize(
+				var asyncStreamResult = ServiceLocator.GetInstance<AsyncSerializePocoStream>();
+                asyncStreamResult.Initialize(
                     sql: sql, 
                     commandType: CommandType.Text, 
                     commandBehavior: CommandBehavior.Default, 
@@ -226,8 +226,8 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 				string orderBy = GetSYSt_SettingOrderBy("");
 				string sql = $"SELECT COUNT_BIG(*) FROM {SYSt_SettingTableName}{" WHERE "}{"[dbo].[SYSt_Setting].[IsDefault] = @IsDefault AND " + "((@IsNull_SYSt_Principal_Id = 1 AND [dbo].[SYSt_Setting].[SYSt_Principal_Id] IS NULL) OR ([dbo].[SYSt_Setting].[SYSt_Principal_Id] = @SYSt_Principal_Id)) AND " + "((@IsNull_Company_Id = 1 AND [dbo].[SYSt_Setting].[Company_Id] IS NULL) OR ([dbo].[SYSt_Setting].[Company_Id] = @Company_Id))"}{permissionSqlCondition}; SELECT {SYSt_SettingDefaulSqlColums} FROM {SYSt_SettingTableName}{SYSt_SettingJoin}{" WHERE "}{"[dbo].[SYSt_Setting].[IsDefault] = @IsDefault AND " + "((@IsNull_SYSt_Principal_Id = 1 AND [dbo].[SYSt_Setting].[SYSt_Principal_Id] IS NULL) OR ([dbo].[SYSt_Setting].[SYSt_Principal_Id] = @SYSt_Principal_Id)) AND " + "((@IsNull_Company_Id = 1 AND [dbo].[SYSt_Setting].[Company_Id] IS NULL) OR ([dbo].[SYSt_Setting].[Company_Id] = @Company_Id))"}{permissionSqlCondition}{(String.IsNullOrEmpty(orderBy) ? "" : " ORDER BY ")}{orderBy} OPTION (FAST 100)";
 
-				System.IO.Stream asyncStreamResult = ServiceLocator.GetInstance<AsyncSerializePocoStream>();
-                ((AsyncSerializePocoStream)asyncStreamResult).Initialize(
+				var asyncStreamResult = ServiceLocator.GetInstance<AsyncSerializePocoStream>();
+                asyncStreamResult.Initialize(
                     sql: sql, 
                     commandType: CommandType.Text, 
                     commandBehavior: CommandBehavior.Default, 

@@ -379,33 +379,33 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             List<DbParameter> parameters = new List<DbParameter>();
             if (poco.GetIsValidFast(SettingPoco.SYSt_Setting_IdPropertyName))
             {
-                parameters.Add(connection.CreateParameter("@SYSt_Setting_Id", System.Data.DbType.Guid, 16, (byte)0, (byte)0));
+                parameters.Add(connection.CreateParameter("@SYSt_Setting_Id", System.Data.DbType.Guid, 16, 0, 0));
             }
             if (poco.GetIsValidFast(SettingPoco.SYSt_SettingDefinition_IdPropertyName))
             {
-                parameters.Add(connection.CreateParameter("@SYSt_SettingDefinition_Id", System.Data.DbType.Guid, 16, (byte)0, (byte)0));
+                parameters.Add(connection.CreateParameter("@SYSt_SettingDefinition_Id", System.Data.DbType.Guid, 16, 0, 0));
             }
             if (poco.GetIsValidFast(SettingPoco.IsDefaultPropertyName))
             {
-                parameters.Add(connection.CreateParameter("@IsDefault", System.Data.DbType.Boolean, 1, (byte)1, (byte)0));
+                parameters.Add(connection.CreateParameter("@IsDefault", System.Data.DbType.Boolean, 1, 1, 0));
             }
             if (poco.GetIsValidFast(SettingPoco.SettingKeyPropertyName))
             {
-                parameters.Add(connection.CreateParameter("@SettingKey", System.Data.DbType.String, 100, (byte)0, (byte)0));
+                parameters.Add(connection.CreateParameter("@SettingKey", System.Data.DbType.String, 100, 0, 0));
             }
             if (poco.GetIsValidFast(SettingPoco.SettingValuePropertyName))
             {
-                parameters.Add(connection.CreateParameter("@SettingValue", System.Data.DbType.String, -1, (byte)0, (byte)0));
+                parameters.Add(connection.CreateParameter("@SettingValue", System.Data.DbType.String, -1, 0, 0));
             }
             if (poco.GetIsValidFast(SettingPoco.SYSt_Principal_IdPropertyName))
             {
-                parameters.Add(connection.CreateParameter("@SYSt_Principal_Id", System.Data.DbType.Guid, 16, (byte)0, (byte)0));
+                parameters.Add(connection.CreateParameter("@SYSt_Principal_Id", System.Data.DbType.Guid, 16, 0, 0));
             }
             if (poco.GetIsValidFast(SettingPoco.Company_IdPropertyName))
             {
-                parameters.Add(connection.CreateParameter("@Company_Id", System.Data.DbType.Guid, 16, (byte)0, (byte)0));
+                parameters.Add(connection.CreateParameter("@Company_Id", System.Data.DbType.Guid, 16, 0, 0));
             }
-            parameters.Add(connection.CreateParameter("@RowVersion", System.Data.DbType.Binary, 8, (byte)0, (byte)0));
+            parameters.Add(connection.CreateParameter("@RowVersion", System.Data.DbType.Binary, 8, 0, 0));
             return connection.CreateCommand(sqlBuilder.ToString(), System.Data.CommandType.Text, parameters.ToArray());
         }
 

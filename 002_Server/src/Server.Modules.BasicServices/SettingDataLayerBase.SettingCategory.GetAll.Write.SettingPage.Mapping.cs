@@ -36,8 +36,8 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 
                 var serializeAsyncOperation = ServiceLocator.GetInstance<AsyncSerializePocoStream>();
                 serializeAsyncOperation.Initialize(sql, CommandType.Text, CommandBehavior.Default, connection => new[] { connection.CreateParameter("@SYSt_SettingCategory_Id", () => sYSt_SettingCategory_Id, DbType.Guid, 16, 0, 0) }, CreateNewSYSt_SettingCategoryPoco, extendedDataAction, extendedDataContext);
-                return (Stream)serializeAsyncOperation;
-            }, (Stream)null);
+                return serializeAsyncOperation;
+            }, null);
         }
 
 
@@ -72,8 +72,8 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 
                 var serializeAsyncOperation = ServiceLocator.GetInstance<AsyncSerializePocoStream>();
                 serializeAsyncOperation.Initialize(sql, CommandType.Text, CommandBehavior.Default, connection => new DbParameter[] { }, CreateNewSYSt_SettingCategoryPoco, extendedDataAction, extendedDataContext);
-                return (Stream)serializeAsyncOperation;
-            }, (Stream)null);
+                return serializeAsyncOperation;
+            }, null);
         }
 
 

@@ -126,7 +126,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                     
                 using (DbDataReader reader = connection.ExecuteReader(sql, CommandType.Text, CommandBehavior.Default, databaseConditionResult == null ? null : databaseConditionResult.DbParameter))
                 {
-                    return GetAllByTemplate(reader, (SettingDefinitionPoco) template, CreateNewSYSt_SettingDefinitionPocoByTemplate).ToList();
+                    return GetAllByTemplate(reader, template, CreateNewSYSt_SettingDefinitionPocoByTemplate).ToList();
                 }
             }, Enumerable.Empty<SettingDefinitionPoco>());
         }

@@ -152,13 +152,13 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
         /// </summary>
         public DatabaseConditionResult GetSettingPageFilterCondition(IDatabaseConnection connection, SettingPagePoco filterTemplate, bool includePermissions = true)
         {
-            if (filterTemplate == null) return (DatabaseConditionResult)null;
+            if (filterTemplate == null) return null;
 
             var filterCondition = filterTemplate as IFilterConditions;
             if (filterCondition == null) return null;
 
             var result = DatabaseConditionCreator.CreateDatabaseCondition(filterCondition.FilterConditions, GetSYSt_SettingPageDatabaseTableColumnInformation, connection, SetCustomConditionParameter);
-            if (result == null) return (DatabaseConditionResult)null;
+            if (result == null) return null;
             if (result.HasErrors) throw result.Error.CreateFaultException();
 
             if (includePermissions)
@@ -248,7 +248,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                                                                     , query1
                                                                     , " OPTION (FAST 100)");
                     return Tuple.Create(sqlQuery, queryCondition == null ? null : queryCondition.DbParameter);
-                }, CommandType.Text, CommandBehavior.Default, (r, p) => CreateNewSYSt_SettingPagePocoByTemplate(r, (SettingPagePoco)p), extendedDataAction: extendedDataAction, extendedDataContext: extendedDataContext, filterTemplate: (SettingPagePoco)(template));
+                }, CommandType.Text, CommandBehavior.Default, (r, p) => CreateNewSYSt_SettingPagePocoByTemplate(r, (SettingPagePoco)p), extendedDataAction: extendedDataAction, extendedDataContext: extendedDataContext, filterTemplate: template);
 
 
                 return returnValue;

@@ -333,7 +333,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                     (r, p) => CreateNewSYSt_SettingCategoryPocoByTemplate(r, (SettingCategoryPoco)p), extendedDataAction, extendedDataContext, template
                     );
                 return asyncSerializePocoStream;
-            }, (Stream)null);
+            }, null);
         }
         #endregion // GetByTemplate functions
 
