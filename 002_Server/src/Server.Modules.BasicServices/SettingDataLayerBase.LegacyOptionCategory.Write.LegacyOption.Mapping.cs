@@ -219,9 +219,9 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 
         public IEnumerable<LegacyOptionCategoryPoco> InsertOrUpdatePreparedLegacyOptionCategory(IEnumerable<LegacyOptionCategoryPoco> pocos)
         {
-            using (var _connection = DatabaseConnectionsManager.CreateConnection())
+            using (var connection = DatabaseConnectionsManager.CreateConnection())
             {
-                return this.InsertOrUpdatePreparedLegacyOptionCategory(_connection, pocos).ToList();
+                return this.InsertOrUpdatePreparedLegacyOptionCategory(connection, pocos).ToList();
             }
         }
         
@@ -274,19 +274,19 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
         
         public void DeletePreparedLegacyOptionCategory(IEnumerable<LegacyOptionCategoryPoco> pocos)
         {
-            using (var _connection = DatabaseConnectionsManager.CreateConnection())
+            using (var connection = DatabaseConnectionsManager.CreateConnection())
             {
-                this.DeletePreparedLegacyOptionCategory(_connection, pocos);
+                this.DeletePreparedLegacyOptionCategory(connection, pocos);
             }
         }
         
         public void DeletePreparedLegacyOptionCategory(IDatabaseConnection connection, IEnumerable<LegacyOptionCategoryPoco> pocos)
         {
-            string mergeCommandText = $@"DELETE FROM [dbo].[tOptionCategories]  
+            string deleteCommandText = $@"DELETE FROM [dbo].[tOptionCategories]  
                            WHERE [dbo].[tOptionCategories].[idOptionCategories] = @idOptionCategories
                             ";
             
-            using (var preparedCommand = connection.CreateCommand(mergeCommandText, System.Data.CommandType.Text, new System.Data.Common.DbParameter [] {
+            using (var preparedCommand = connection.CreateCommand(deleteCommandText, System.Data.CommandType.Text, new System.Data.Common.DbParameter [] {
                         connection.CreateParameter(@"@idOptionCategories", System.Data.DbType.Int32, 4, 10, 0)
                     }))
             {

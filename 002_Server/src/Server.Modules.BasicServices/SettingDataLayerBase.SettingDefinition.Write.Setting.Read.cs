@@ -244,12 +244,12 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                 {
                     columns.AppendFormat("{0}.[{1}],", tableName, "RowVersion");
                 }
-                var temp = columns.ToString().Trim();
-                if (temp.Length > 0 && temp.EndsWith(","))
+                var result = columns.ToString().Trim();
+                if (result.Length > 0 && result.EndsWith(","))
                 {
-                    temp = temp.Remove(temp.Length - 1);
+                    result = result.Remove(result.Length - 1);
                 }
-                return temp;
+                return result;
             }
             return SYSt_SettingDefaulSqlColums;
         }

@@ -544,10 +544,10 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 		
 		public void DeletePreparedSettingDropDownValue(DaltetecServerInfraDataAccess.IDatabaseConnection connection, IEnumerable<SharedF.BasicServices.Settings.SettingDropDownValuePoco> pocos)
 		{
-			var sqlDelete2 = @"DELETE FROM [dbo].[SYSt_SettingDropDownValue]  
+			var deleteCommandSql = @"DELETE FROM [dbo].[SYSt_SettingDropDownValue]  
                            WHERE [dbo].[SYSt_SettingDropDownValue].[SYSt_SettingDropDownValue_Id] = @SYSt_SettingDropDownValue_Id
                             ";
-			using (var preparedCommand = connection.CreateCommand(sqlDelete2, System.Data.CommandType.Text,
+			using (var preparedCommand = connection.CreateCommand(deleteCommandSql, System.Data.CommandType.Text,
 				connection.CreateParameter("@SYSt_SettingDropDownValue_Id", System.Data.DbType.Guid, 16, 0, 0)))
 			{
 				preparedCommand.Prepare();
@@ -621,19 +621,19 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 			if (template != null && template.ValidProperties != null)
 			{
 				var listOfFields = new StringBuilder();
-				var leftName = SYSt_HelpTopicTableName;
+				var tableName = SYSt_HelpTopicTableName;
 				
 				if (template.GetIsValidFast("SYSt_HelpTopic_Id")) 
-					listOfFields.AppendFormat("{0}.[{1}],", leftName, "SYSt_HelpTopic_Id");
+					listOfFields.AppendFormat("{0}.[{1}],", tableName, "SYSt_HelpTopic_Id");
 				
 				if (template.GetIsValidFast("HelpUri")) 
-					listOfFields.AppendFormat("{0}.[{1}],", leftName, "HelpUri");
+					listOfFields.AppendFormat("{0}.[{1}],", tableName, "HelpUri");
 				
 				if (template.GetIsValidFast("HelpTopicName")) 
-					listOfFields.AppendFormat("{0}.[{1}],", leftName, "HelpTopicName");
+					listOfFields.AppendFormat("{0}.[{1}],", tableName, "HelpTopicName");
 				
 				if (template.GetIsValidFast("RowVersion")) 
-					listOfFields.AppendFormat("{0}.[{1}],", leftName, "RowVersion");
+					listOfFields.AppendFormat("{0}.[{1}],", tableName, "RowVersion");
 				
 				var returnValue = listOfFields.ToString().Trim();
 

@@ -206,13 +206,13 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             {
                 var queryCondition = GetSettingPageFilterCondition(connection, template);
 
-                var query1 = queryCondition == null ? "" : string.IsNullOrEmpty(queryCondition.Condition) ? "" : string.Format(" WHERE {0}", queryCondition.Condition);
+                var conditionWhere = queryCondition == null ? "" : string.IsNullOrEmpty(queryCondition.Condition) ? "" : string.Format(" WHERE {0}", queryCondition.Condition);
 
                 var sqlQuery = string.Format("SELECT {0} FROM {1}{2}{3}",
                                                 GetSYSt_SettingPageDefaulSqlColumsFromTemplate(template)
                                                 , SYSt_SettingPageTableName
                                                 , SYSt_SettingPageJoin
-                                                , query1);
+                                                , conditionWhere);
 
                 using (var dbDataReader = connection.ExecuteReader(sqlQuery, CommandType.Text, CommandBehavior.Default, queryCondition == null ? null : queryCondition.DbParameter))
                 {
@@ -239,13 +239,13 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                 {
                     var queryCondition = GetSettingPageFilterCondition(connection, template);
 
-                    var query1 = queryCondition == null ? "" : string.IsNullOrEmpty(queryCondition.Condition) ? "" : string.Format(" WHERE {0}", queryCondition.Condition);
+                    var conditionWhere = queryCondition == null ? "" : string.IsNullOrEmpty(queryCondition.Condition) ? "" : string.Format(" WHERE {0}", queryCondition.Condition);
 
                     var sqlQuery = string.Format("SELECT COUNT_BIG(*) FROM {1}{2}{3}; SELECT {0} FROM {1}{2}{3}{4}",
                                                                     GetSYSt_SettingPageDefaulSqlColumsFromTemplate(template)
                                                                     , SYSt_SettingPageTableName
                                                                     , SYSt_SettingPageJoin
-                                                                    , query1
+                                                                    , conditionWhere
                                                                     , " OPTION (FAST 100)");
                     return Tuple.Create(sqlQuery, queryCondition == null ? null : queryCondition.DbParameter);
                 }, CommandType.Text, CommandBehavior.Default, (r, p) => CreateNewSYSt_SettingPagePocoByTemplate(r, (SettingPagePoco)p), extendedDataAction: extendedDataAction, extendedDataContext: extendedDataContext, filterTemplate: template);
