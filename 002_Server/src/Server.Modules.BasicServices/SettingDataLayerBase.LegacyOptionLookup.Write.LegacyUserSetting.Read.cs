@@ -25,7 +25,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
 		private static IDatabaseCommand CreateInsertOrUpdateCommand(IDatabaseConnection connection, LegacyOptionLookupPoco poco)
         {
             StringBuilder sqlBuilder = new StringBuilder();
-            bool firstField = false;
+            bool needsComma = false;
             sqlBuilder.Append("DECLARE @tmpTab table(");
             sqlBuilder.Append("[idOptionLookups] int");
             sqlBuilder.Append(",[flOption] int");
@@ -37,113 +37,113 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             {
                 sqlBuilder.Append("MERGE [dbo].[tOptionLookups] ");
                 sqlBuilder.Append("USING (SELECT ");
-                sqlBuilder.Append(firstField ? ", " : "");
+                sqlBuilder.Append(needsComma ? ", " : "");
                 sqlBuilder.Append("@idOptionLookups AS [idOptionLookups]");
-                firstField = true;
+                needsComma = true;
                 if (poco.GetIsValidFast("flOption"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("@flOption AS [flOption]");
-                    firstField = true;
+                    needsComma = true;
                 }
                 if (poco.GetIsValidFast("dcName"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("@dcName AS [dcName]");
-                    firstField = true;
+                    needsComma = true;
                 }
                 if (poco.GetIsValidFast("dlKey"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("@dlKey AS [dlKey]");
-                    firstField = true;
+                    needsComma = true;
                 }
                 if (poco.GetIsValidFast("dlPosition"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("@dlPosition AS [dlPosition]");
-                    firstField = true;
+                    needsComma = true;
                 }
                 sqlBuilder.Append(") [source] ");
                 sqlBuilder.Append(" ON [dbo].[tOptionLookups].[idOptionLookups] = [source].[idOptionLookups]");
                 sqlBuilder.Append(" WHEN MATCHED");
                 sqlBuilder.Append(" THEN UPDATE SET ");
-                firstField = false;
+                needsComma = false;
                 if (poco.GetIsValidFast("flOption"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("[flOption] = source.[flOption]");
-                    firstField = true;
+                    needsComma = true;
                 }
                 if (poco.GetIsValidFast("dcName"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("[dcName] = source.[dcName]");
-                    firstField = true;
+                    needsComma = true;
                 }
                 if (poco.GetIsValidFast("dlKey"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("[dlKey] = source.[dlKey]");
-                    firstField = true;
+                    needsComma = true;
                 }
                 if (poco.GetIsValidFast("dlPosition"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("[dlPosition] = source.[dlPosition]");
-                    firstField = true;
+                    needsComma = true;
                 }
                 sqlBuilder.Append(" WHEN NOT MATCHED THEN INSERT(");
-                firstField = false;
+                needsComma = false;
                 if (poco.GetIsValidFast("flOption"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("[flOption]");
-                    firstField = true;
+                    needsComma = true;
                 }
                 if (poco.GetIsValidFast("dcName"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("[dcName]");
-                    firstField = true;
+                    needsComma = true;
                 }
                 if (poco.GetIsValidFast("dlKey"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("[dlKey]");
-                    firstField = true;
+                    needsComma = true;
                 }
                 if (poco.GetIsValidFast("dlPosition"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("[dlPosition]");
-                    firstField = true;
+                    needsComma = true;
                 }
                 sqlBuilder.Append(") VALUES (");
-                firstField = false;
+                needsComma = false;
                 if (poco.GetIsValidFast("flOption"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("@flOption");
-                    firstField = true;
+                    needsComma = true;
                 }
                 if (poco.GetIsValidFast("dcName"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("@dcName");
-                    firstField = true;
+                    needsComma = true;
                 }
                 if (poco.GetIsValidFast("dlKey"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("@dlKey");
-                    firstField = true;
+                    needsComma = true;
                 }
                 if (poco.GetIsValidFast("dlPosition"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("@dlPosition");
-                    firstField = true;
+                    needsComma = true;
                 }
                 sqlBuilder.Append(") OUTPUT ");
                 sqlBuilder.Append("COALESCE(Inserted.[idOptionLookups], Deleted.[idOptionLookups]) AS [idOptionLookups]");
@@ -157,30 +157,30 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
             else
             {
                 sqlBuilder.Append(" UPDATE [dbo].[tOptionLookups] SET ");
-                firstField = false;
+                needsComma = false;
                 if (poco.GetIsValidFast("flOption"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("[dbo].[tOptionLookups].[flOption] = @flOption");
-                    firstField = true;
+                    needsComma = true;
                 }
                 if (poco.GetIsValidFast("dcName"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("[dbo].[tOptionLookups].[dcName] = @dcName");
-                    firstField = true;
+                    needsComma = true;
                 }
                 if (poco.GetIsValidFast("dlKey"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("[dbo].[tOptionLookups].[dlKey] = @dlKey");
-                    firstField = true;
+                    needsComma = true;
                 }
                 if (poco.GetIsValidFast("dlPosition"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("[dbo].[tOptionLookups].[dlPosition] = @dlPosition");
-                    firstField = true;
+                    needsComma = true;
                 }
                 sqlBuilder.Append(" OUTPUT ");
                 sqlBuilder.Append("Inserted.[idOptionLookups] AS [idOptionLookups]");
@@ -193,30 +193,30 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                 sqlBuilder.Append("; ");
                 sqlBuilder.Append(" IF 0 = (SELECT COUNT_BIG(*) FROM @tmpTab) ");
                 sqlBuilder.Append("INSERT INTO [dbo].[tOptionLookups](");
-                firstField = false;
+                needsComma = false;
                 if (poco.GetIsValidFast("flOption"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("[dbo].[tOptionLookups].[flOption]");
-                    firstField = true;
+                    needsComma = true;
                 }
                 if (poco.GetIsValidFast("dcName"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("[dbo].[tOptionLookups].[dcName]");
-                    firstField = true;
+                    needsComma = true;
                 }
                 if (poco.GetIsValidFast("dlKey"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("[dbo].[tOptionLookups].[dlKey]");
-                    firstField = true;
+                    needsComma = true;
                 }
                 if (poco.GetIsValidFast("dlPosition"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("[dbo].[tOptionLookups].[dlPosition]");
-                    firstField = true;
+                    needsComma = true;
                 }
                 sqlBuilder.Append(") OUTPUT ");
                 sqlBuilder.Append("Inserted.[idOptionLookups] AS [idOptionLookups]");
@@ -226,30 +226,30 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
                 sqlBuilder.Append(",Inserted.[dlPosition] AS [dlPosition]");
                 sqlBuilder.Append(" INTO @tmpTab ");
                 sqlBuilder.Append("VALUES (");
-                firstField = false;
+                needsComma = false;
                 if (poco.GetIsValidFast("flOption"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("@flOption");
-                    firstField = true;
+                    needsComma = true;
                 }
                 if (poco.GetIsValidFast("dcName"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("@dcName");
-                    firstField = true;
+                    needsComma = true;
                 }
                 if (poco.GetIsValidFast("dlKey"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("@dlKey");
-                    firstField = true;
+                    needsComma = true;
                 }
                 if (poco.GetIsValidFast("dlPosition"))
                 {
-                    sqlBuilder.Append(firstField ? ", " : "");
+                    sqlBuilder.Append(needsComma ? ", " : "");
                     sqlBuilder.Append("@dlPosition");
-                    firstField = true;
+                    needsComma = true;
                 }
                 sqlBuilder.Append("); ");
                 sqlBuilder.Append("SELECT * FROM @tmpTab;");

@@ -17,7 +17,7 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
     private static IDatabaseCommand CreateInsertOrUpdateCommand(IDatabaseConnection connection, LegacyUserSettingPoco poco)
     {
       StringBuilder stringBuilder = new StringBuilder();
-      bool needsColumnby = false;
+      bool needsComma = false;
       //declare a temptable for our merge "OUTPUT ... INTO statement
       stringBuilder.Append(@"DECLARE @tmpTab table(");
       stringBuilder.Append(@"[IDUserSettings] int");
@@ -36,191 +36,191 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
       {
         stringBuilder.Append(@"MERGE [dbo].[tUserSettings] ");
         stringBuilder.Append(@"USING (SELECT "); //"SELECT @PK1 as PK1, @PK2 as PK2, ..., @Timestamp" AS Source
-        stringBuilder.Append(needsColumnby ? ", " : "");
+        stringBuilder.Append(needsComma ? ", " : "");
         stringBuilder.Append(@"@IDUserSettings AS [IDUserSettings]");
-        needsColumnby = true;
+        needsComma = true;
         if (poco.GetIsValidFast("flMitarbeiter"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"@flMitarbeiter AS [flMitarbeiter]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dlKey"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"@dlKey AS [dlKey]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dcSubKey"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"@dcSubKey AS [dcSubKey]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dmValue"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"@dmValue AS [dmValue]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("ddErstellt"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"@ddErstellt AS [ddErstellt]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("ddGeaendert"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"@ddGeaendert AS [ddGeaendert]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dlTyp"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"@dlTyp AS [dlTyp]");
-          needsColumnby = true;
+          needsComma = true;
         }
-        stringBuilder.Append(needsColumnby ? ", " : "");
+        stringBuilder.Append(needsComma ? ", " : "");
         stringBuilder.Append(@"@Timestamp AS [Timestamp]");
-        needsColumnby = true;
+        needsComma = true;
         stringBuilder.Append(@") [source] "); //"(SELECT PK1, PK2, ..., @Timestamp)"
 
         stringBuilder.Append(" ON [dbo].[tUserSettings].[IDUserSettings] = [source].[IDUserSettings]");
 
         stringBuilder.Append(" WHEN MATCHED AND [dbo].[tUserSettings].[Timestamp] <= source.[Timestamp]"); //optimistic concurrency
         stringBuilder.Append(" THEN UPDATE SET "); //update
-        needsColumnby = false;
+        needsComma = false;
         if (poco.GetIsValidFast("flMitarbeiter"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[flMitarbeiter] = source.[flMitarbeiter]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dlKey"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dlKey] = source.[dlKey]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dcSubKey"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dcSubKey] = source.[dcSubKey]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dmValue"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dmValue] = source.[dmValue]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("ddErstellt"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[ddErstellt] = source.[ddErstellt]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("ddGeaendert"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[ddGeaendert] = source.[ddGeaendert]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dlTyp"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dlTyp] = source.[dlTyp]");
-          needsColumnby = true;
+          needsComma = true;
         }
 
         stringBuilder.Append(@" WHEN NOT MATCHED THEN INSERT("); //insert
-        needsColumnby = false;
+        needsComma = false;
         if (poco.GetIsValidFast("flMitarbeiter"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[flMitarbeiter]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dlKey"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dlKey]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dcSubKey"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dcSubKey]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dmValue"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dmValue]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("ddErstellt"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[ddErstellt]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("ddGeaendert"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[ddGeaendert]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dlTyp"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dlTyp]");
-          needsColumnby = true;
+          needsComma = true;
         }
         stringBuilder.Append(@") VALUES ("); //ins values
-        needsColumnby = false;
+        needsComma = false;
         if (poco.GetIsValidFast("flMitarbeiter"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"@flMitarbeiter");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dlKey"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"@dlKey");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dcSubKey"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"@dcSubKey");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dmValue"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"@dmValue");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("ddErstellt"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"@ddErstellt");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("ddGeaendert"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"@ddGeaendert");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dlTyp"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"@dlTyp");
-          needsColumnby = true;
+          needsComma = true;
         }
         stringBuilder.Append(@") OUTPUT "); //OUTPUT
         stringBuilder.Append(@"COALESCE(Inserted.[IDUserSettings], Deleted.[IDUserSettings]) AS [IDUserSettings]"); 
@@ -243,48 +243,48 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
       {
         //update
         stringBuilder.Append(@" UPDATE [dbo].[tUserSettings] SET "); //update
-        needsColumnby = false;
+        needsComma = false;
         if (poco.GetIsValidFast("flMitarbeiter"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dbo].[tUserSettings].[flMitarbeiter] = @flMitarbeiter");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dlKey"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dbo].[tUserSettings].[dlKey] = @dlKey");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dcSubKey"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dbo].[tUserSettings].[dcSubKey] = @dcSubKey");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dmValue"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dbo].[tUserSettings].[dmValue] = @dmValue");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("ddErstellt"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dbo].[tUserSettings].[ddErstellt] = @ddErstellt");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("ddGeaendert"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dbo].[tUserSettings].[ddGeaendert] = @ddGeaendert");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dlTyp"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dbo].[tUserSettings].[dlTyp] = @dlTyp");
-          needsColumnby = true;
+          needsComma = true;
         }
         stringBuilder.Append(@" OUTPUT ");
         stringBuilder.Append(@"Inserted.[IDUserSettings] AS [IDUserSettings]");
@@ -308,48 +308,48 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
         stringBuilder.Append(@")");
 
         stringBuilder.Append(@"INSERT INTO [dbo].[tUserSettings](");
-        needsColumnby = false;
+        needsComma = false;
         if (poco.GetIsValidFast("flMitarbeiter"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dbo].[tUserSettings].[flMitarbeiter]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dlKey"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dbo].[tUserSettings].[dlKey]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dcSubKey"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dbo].[tUserSettings].[dcSubKey]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dmValue"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dbo].[tUserSettings].[dmValue]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("ddErstellt"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dbo].[tUserSettings].[ddErstellt]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("ddGeaendert"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dbo].[tUserSettings].[ddGeaendert]");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dlTyp"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"[dbo].[tUserSettings].[dlTyp]");
-          needsColumnby = true;
+          needsComma = true;
         }
         stringBuilder.Append(@") OUTPUT ");
         stringBuilder.Append(@"Inserted.[IDUserSettings] AS [IDUserSettings]");
@@ -363,48 +363,48 @@ namespace Daltetec.Framework.Server.Modules.BasicServices
         stringBuilder.Append(@",Inserted.[Timestamp] AS [Timestamp]");
         stringBuilder.Append(@" INTO @tmpTab ");
         stringBuilder.Append(@"VALUES (");
-        needsColumnby = false;
+        needsComma = false;
         if (poco.GetIsValidFast("flMitarbeiter"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"@flMitarbeiter");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dlKey"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"@dlKey");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dcSubKey"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"@dcSubKey");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dmValue"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"@dmValue");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("ddErstellt"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"@ddErstellt");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("ddGeaendert"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"@ddGeaendert");
-          needsColumnby = true;
+          needsComma = true;
         }
         if (poco.GetIsValidFast("dlTyp"))
         {
-          stringBuilder.Append(needsColumnby ? ", " : "");
+          stringBuilder.Append(needsComma ? ", " : "");
           stringBuilder.Append(@"@dlTyp");
-          needsColumnby = true;
+          needsComma = true;
         }
         stringBuilder.Append(@"); ");
         stringBuilder.Append(@"SELECT * FROM @tmpTab;");
