@@ -393,20 +393,20 @@ namespace Daltetec.Pelriro.Sys.Login.Common.Database
 
 			string query = @"SELECT * FROM [dbo].[SYS_Passwort] WHERE Ps_Id = @UserId";
 			DbParameter userId_ = _Database.GetParameter("@UserId", userId);
-			bool insert = false;
+			bool rowExists = false;
 			using (IDataReader dr = _Database.ExecuteReader(query, CommandBehavior.SingleRow, userId_))
 			{
-				insert = dr.Read();
+				rowExists = dr.Read();
 			}
 
 
 			DbParameter id = _Database.GetParameter("@UserId", userId);
 			DbParameter pwd = _Database.GetParameter("@Passwort", password);
 			DbParameter auslaufDatum = _Database.GetParameter("@Auslaufdatum", expirationDate);
-			DbParameter in_fo = _Database.GetParameter("@info", info);
+			DbParameter infoParameter = _Database.GetParameter("@info", info);
 
 
-			if (insert)
+			if (rowExists)
 			{
 				query = @"UPDATE [dbo].[SYS_Passwort] SET Passwort=@Passwort, Auslaufdatum=@Auslaufdatum, info = @info WHERE Ps_Id=@UserId";
 			}
@@ -417,7 +417,7 @@ namespace Daltetec.Pelriro.Sys.Login.Common.Database
 					" VALUES (@UserId, @Passwort, @Auslaufdatum, 0, 0, @info)";
 			}
 
-			_Database.ExecuteNonQuery(query, id, pwd, auslaufDatum, in_fo);
+			_Database.ExecuteNonQuery(query, id, pwd, auslaufDatum, infoParameter);
 		}
 
 		/// <summary>
