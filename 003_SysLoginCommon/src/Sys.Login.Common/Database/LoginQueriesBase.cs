@@ -59,7 +59,7 @@ namespace Daltetec.Pelriro.Sys.Login.Common.Database
 
 		public abstract int VergleichePasswortVor87(string userName, string password);
 		public abstract int GetUserIdByName(string userName);
-		public abstract string GetUserNameByEmployeeId(int userId);
+		public abstract string GetUserNameByEmployeeId(int employeeId);
 		public abstract string GetUserNameByUserId(int userId);
 		public abstract void ClearPasswordField(int userId);
 

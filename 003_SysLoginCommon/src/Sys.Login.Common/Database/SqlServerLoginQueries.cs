@@ -30,9 +30,9 @@ namespace Daltetec.Pelriro.Sys.Login.Common.Database
 			return id == null ? -1 : System.Convert.ToInt32(id);
 		}
 
-		public override string GetUserNameByEmployeeId(int userId)
+		public override string GetUserNameByEmployeeId(int employeeId)
 		{
-			return _Database.ExecuteScalar<string>("SELECT Ps_Kurzname FROM Person_V4 WHERE Ps_MitarbeiterId = @MitarbeiterId", _Database.GetParameter("@MitarbeiterId", userId));
+			return _Database.ExecuteScalar<string>("SELECT Ps_Kurzname FROM Person_V4 WHERE Ps_MitarbeiterId = @MitarbeiterId", _Database.GetParameter("@MitarbeiterId", employeeId));
 		}
 
 		public override string GetUserNameByUserId(int userId)
