@@ -552,7 +552,7 @@ namespace Daltetec.Pelriro.Sys.Login.Common
         {
             LoginQueryResult loginQueryResult = CheckPassword(userName, password);
             int invalidLogins = 0;
-            bool loginAttemptCounterShowForm = false;
+            bool wrongUserMessageShown = false;
 
             if (_Settings.LockUserAccount || PelriroApplicationSettings.GetSetupType() == SetupType.EAModul)
             {
@@ -580,7 +580,7 @@ namespace Daltetec.Pelriro.Sys.Login.Common
                     if (!silentMode)
                     {
                         _LoginControl.ShowWrongUserMessage();
-                        loginAttemptCounterShowForm = true;
+                        wrongUserMessageShown = true;
                     }
 
                     loginResult = -1;
@@ -626,7 +626,7 @@ namespace Daltetec.Pelriro.Sys.Login.Common
 
             if (!loginQueryResult.UserExists)
             {
-                if (!loginAttemptCounterShowForm && !silentMode)
+                if (!wrongUserMessageShown && !silentMode)
                 {
                     _LoginControl.ShowWrongUserMessage();
                 }
