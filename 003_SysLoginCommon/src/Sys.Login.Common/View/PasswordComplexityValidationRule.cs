@@ -116,7 +116,7 @@ namespace Daltetec.Pelriro.Sys.Login.Common.View
 		{
 			_SecurityValue = 0;
 
-			int comple = 0;
+			int validCount = 0;
 			_ValidationText = new StringBuilder();
 
 			if (_StringLengthValidationRule.Validate(value))
@@ -128,12 +128,12 @@ namespace Daltetec.Pelriro.Sys.Login.Common.View
 				AddValidationText(string.Format("- Ein sicheres Kennwort umfasst mindestens {0} Zeichen.", _StringLengthValidationRule.MinimumLength));
 			}
 
-			if (_LowerLetterRule.Validate(value))       { _SecurityValue++; comple++; }
-			if (_NonAlphaRule.Validate(value))          { _SecurityValue++; comple++; }
-			if (_NumeralValidationRule.Validate(value)) { _SecurityValue++; comple++; }
-			if (_UpperLetterRule.Validate(value))       { _SecurityValue++; comple++; }
+			if (_LowerLetterRule.Validate(value))       { _SecurityValue++; validCount++; }
+			if (_NonAlphaRule.Validate(value))          { _SecurityValue++; validCount++; }
+			if (_NumeralValidationRule.Validate(value)) { _SecurityValue++; validCount++; }
+			if (_UpperLetterRule.Validate(value))       { _SecurityValue++; validCount++; }
 			
-			if (comple < 3)
+			if (validCount < 3)
 			{
 				AddValidationText("- Das sicheres Kennwort umfasst mindestens drei der folgenden Kriterien:" + Environment.NewLine +
 								  "  - Es muss Großbuchstaben enthalten." + Environment.NewLine +
